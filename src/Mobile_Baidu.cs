@@ -72,7 +72,7 @@ namespace HtmlService.SearchEngine
                 IHtmlElement linkelement = node.Find("span.c-showurl").SingleOrDefault();
                 if (linkelement != null)
                 {
-                    linkUrl = linkelement.InnerText;
+                    linkUrl = linkelement.InnerText();
                 }
                 if (IsContainDomain1(linkUrl, shorturl))
                 {

@@ -67,7 +67,7 @@ namespace HtmlService.SearchEngine
                 IHtmlElement linkelement = node.Find(".citeurl").SingleOrDefault();
                 if (linkelement != null)
                 {
-                    linkUrl = linkelement.InnerText;
+                    linkUrl = linkelement.InnerText();
                 }
                 if (IsContainDomain1(linkUrl, shorturl))
                 {

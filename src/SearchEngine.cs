@@ -50,7 +50,7 @@ namespace HtmlService.SearchEngine
         /// <param name="txtRd">读取网页的输入流</param>
         /// <param name="uri">网页的URI地址</param>
         /// <returns>网页对象</returns>
-        protected IHtmlDocument LoadDocument(TextReader txtRd, Uri uri)
+        protected static IHtmlDocument LoadDocument(TextReader txtRd, Uri uri = null)
         {
             return new JumonyParser().LoadDocument(txtRd, uri);
         }

@@ -56,7 +56,7 @@ namespace HtmlService.SearchEngine
                         //大致条目数
                         IHtmlElement numelement = document.FindSingle(".nums");
                         if(numelement!=null)
-                            int.TryParse(numelement.InnerText.Replace("找到相关结果约", "").Replace("个", "").Replace(",", ""), out recordcount);
+                            int.TryParse(numelement.InnerText().Replace("找到相关结果约", "").Replace("个", "").Replace(",", ""), out recordcount);
                         #endregion
                     }
                     IEnumerable<IHtmlElement> nodelist = document.Find(".res-list");
@@ -88,10 +88,10 @@ namespace HtmlService.SearchEngine
                             IHtmlElement snapshotTimeElement = node.FindSingle(".res-linkinfo > cite");
                             if (snapshotTimeElement != null)
                             {
-                                snapshotTime = GetSnapshotTime(snapshotTimeElement.InnerText);
+                                snapshotTime = GetSnapshotTime(snapshotTimeElement.InnerText());
                             }
 
-                            title = linkelement.InnerText;
+                            title = linkelement.InnerText();
 
                             // The snapshot is the whole raw page that holds the match, saved under
                             // the domain, keyword and rank.
@@ -115,7 +115,7 @@ namespace HtmlService.SearchEngine
                                     {
                                         if (keynode != null)
                                         {
-                                            string key = keynode.InnerText;
+                                            string key = keynode.InnerText();
                                             relationarray.Add(key);
                                         }
                                     }
@@ -263,9 +263,9 @@ namespace HtmlService.SearchEngine
             TextReader reader1 = new StringReader(content);
             IHtmlDocument document = LoadDocument(reader1, null);
             IHtmlElement contentnumElement = document.FindFirst(".ws-total");
-            if (contentnumElement != null && contentnumElement.InnerText != string.Empty)
+            if (contentnumElement != null && contentnumElement.InnerText() != string.Empty)
             {
-                string numstring = contentnumElement.InnerText.Replace("找到相关结果约", "").Replace("个", "").Replace(",", "");
+                string numstring = contentnumElement.InnerText().Replace("找到相关结果约", "").Replace("个", "").Replace(",", "");
                 IHtmlElement linkelement = document.FindFirst(".res-list");
                 //^1.判断第一位置是否是主键词
                 if (linkelement != null && linkelement.Attribute("id") != null && linkelement.Attribute("id").AttributeValue == "first")
