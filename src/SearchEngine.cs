@@ -71,6 +71,7 @@ namespace HtmlService.SearchEngine
                 httpWebReq.Timeout = 3000;
                 httpWebReq.UserAgent = "Mozilla/5.0 (Windows NT 6.1; WOW64) AppleWebKit/537.36 (KHTML, like Gecko) Chrome/35.0.1916";
                 httpWebReq.AllowAutoRedirect = allowAutoRedirect;
+                if (ProxyType != 0 && OvershotProxy != null) httpWebReq.Proxy = OvershotProxy;
                 WebResponse httpResp = httpWebReq.GetResponse();
                 Stream respStream;
                 respStream = httpResp.GetResponseStream();
