@@ -102,6 +102,7 @@ namespace HtmlService.SearchEngine
                     {
                         string snapShotLinkString = lnks.InnerText();
                         realLink = GetBaiDirectLink(snapShotLinkString);
+                        snapShotTime = GetSnapshotTime(snapShotLinkString, out _);
                     }
 
                     // The result total is read once, on the first real result, by stripping the
@@ -567,10 +568,9 @@ namespace HtmlService.SearchEngine
 
         public string GetDomainShotTime(string linkdomain)
         {
-            // Calls the counting overload, with the domain used as the URL template; such a
-            // template has no "{0}" in it, so the domain itself is fetched as the URL and ShotTime
-            // is never set there, so this returns null or an empty string.
-            SearchResult result = Overshot(linkdomain, linkdomain);
+            // Searches for the domain itself with the rank check, which reads ShotTime from the
+            // display text beside the domain's result.
+            SearchResult result = Overshot(linkdomain, linkdomain, "https://www.baidu.com/s?wd={0}&&rn=50");
             if (result != null)
             {
                 return result.ShotTime;
@@ -630,10 +630,11 @@ namespace HtmlService.SearchEngine
                         == linkDomain.Replace("http://", "").Replace("/", "").Replace("www.", "");
                 }
                 IHtmlElement isNewUrl = doc.FindFirst(".f13 > .c-showurl");
-                // The site time is always the placeholder date; the snapshot element found just
-                // above is not read.
+                // The site time is the date beside the first display URL, or the placeholder date
+                // when there is none.
                 string strTime = "1900-01-01";
                 string realurl = "";
+                if (isNewUrl != null) strTime = GetSnapshotTime(isNewUrl.InnerText(), out realurl);
                 result = new SiteResult();
                 result.SiteNum = sitenum;
                 result.Domain = linkDomain;
@@ -653,7 +654,7 @@ namespace HtmlService.SearchEngine
             OvershotState os = (OvershotState)state;
             if (os.urlTemplate == string.Empty)
             {
-                os.searchResult = Overshot(os.keyword, os.linkdomain);
+                os.searchResult = Overshot(os.keyword, os.linkdomain, "https://www.baidu.com/s?wd={0}&&rn=50");
             }
             else
             {

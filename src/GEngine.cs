@@ -173,7 +173,7 @@ namespace HtmlService.SearchEngine
                 result = new SiteResult();
                 result.SiteNum = siteNum.ToString();
                 result.Domain = linkDomain;
-                result.Engine = "sogou";
+                result.Engine = "google";
                 result.IsDomainInFirst = inFirst;
             }
             return result;

@@ -48,8 +48,8 @@ namespace HtmlService.SearchEngine
             System.IO.TextReader reader = new System.IO.StringReader(content);
             IHtmlDocument docnext = LoadDocument(reader, null);
             var items = docnext.Find(".article.ali_row");
-            // Zero-based position on this page; Rank stays 0 when nothing matches.
-            int kk = 0;
+            // 1-based position on this page; Rank stays 0 when nothing matches.
+            int kk = 1;
             foreach (var item in items)
             {
                 string origin = "";

@@ -131,10 +131,10 @@ namespace HtmlService.SearchEngine
             }
             if (responseResult.Contains("\"status\":0,"))
             {
-                // The object taken is the body between the third "{" and the next "}". This relies
-                // on a fixed nesting in the response and on that object containing no nested
-                // braces.
-                string json = "{" + responseResult.Split('{')[3].Split('}')[0] + "}";
+                // The object taken is the body between the third "{" and the next "}", unescaped
+                // because the overview is a JSON string. This relies on a fixed nesting in the
+                // response and on that object containing no nested braces.
+                string json = "{" + responseResult.Split('{')[3].Split('}')[0].Replace("\\\"", "\"") + "}";
 
                 try
                 {

@@ -199,9 +199,9 @@ namespace HtmlService.SearchEngine
             if (content.Contains("\"status\":0,"))
             {
                 // The overview is a JSON string nested in the response, so it is cut out by
-                // braces: the fourth '{' segment, up to its first '}', is wrapped back in braces
-                // before it is deserialized.
-                string block = "{"+content.Split('{')[3].Split('}')[0]+"}";
+                // braces: the fourth '{' segment, up to its first '}', is unescaped and wrapped
+                // back in braces before it is deserialized.
+                string block = "{"+content.Split('{')[3].Split('}')[0].Replace("\\\"", "\"")+"}";
                 try
                 {
                     IndexResult result = JsonConvert.DeserializeObject(block, typeof(IndexResult)) as IndexResult;
