@@ -23,15 +23,7 @@ namespace HtmlService.SearchEngine.Tests
             process = Process.Start(new ProcessStartInfo("dotnet", "\"" + dll + "\" 0") { UseShellExecute = false, RedirectStandardOutput = true });
             string[] first = process.StandardOutput.ReadLine().Split(' ');
             WebRequest.DefaultWebProxy = new WebProxy("127.0.0.1", int.Parse(first[0]));
-            // EngineManager blocks pool threads while each engine's requests complete on the pool.
-            System.Threading.ThreadPool.SetMinThreads(32, 32);
             ServicePointManager.ServerCertificateValidationCallback = (sender, certificate, chain, errors) => certificate.GetPublicKeyString() == first[1];
-            // Mono's first requests start slowly; warm up so that the library's 3-second timeout counts requests alone.
-            using (WebClient client = new WebClient())
-            {
-                client.DownloadString("http://www.baidu.com/s?wd=warm");
-                client.DownloadString("https://www.baidu.com/s?wd=warm");
-            }
         }
 
         public void Dispose()
