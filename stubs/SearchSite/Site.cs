@@ -1,4 +1,5 @@
-// Part of the SearchSite stand-in: the data file and the pages rendered from it, one method per service.
+// Part of SearchSite, the stand-in for the search engines and web services the library reads: the data file and
+// the pages rendered from it, one method per service.
 using System.Globalization;
 using System.Net;
 using System.Text;

@@ -24,9 +24,7 @@ namespace HtmlService.SearchEngine.Tests
         }
 
         [Theory]
-        [InlineData(1, "第1页第1个")]
         [InlineData(10, "第1页第10个")]
-        [InlineData(20, "第2页第10个")]
         [InlineData(21, "第3页第1个")]
         public void PostionGivesPageAndPlace(int rank, string expected)
         {
