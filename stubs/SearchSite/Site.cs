@@ -122,11 +122,11 @@ namespace SearchSite
             return host.StartsWith("www.") ? host.Substring(4) : host;
         }
 
-        /// <summary>Related searches: the other words of the matching pages' titles.</summary>
-        static List<string> Related(string query, List<Page> hits)
+        /// <summary>Related searches, each a link in its own tag: the query with another word of the matching pages' titles.</summary>
+        static string RelatedLinks(string query, List<Page> hits, string path, string tag)
         {
-            return hits.SelectMany(p => Regex.Split(p.Title.ToLowerInvariant(), @"\W+")).Where(w => w.Length > 2 && !query.Contains(w, StringComparison.OrdinalIgnoreCase))
-                .Distinct().Take(8).Select(w => query + " " + w).ToList();
+            return string.Concat(hits.SelectMany(p => Regex.Split(p.Title.ToLowerInvariant(), @"\W+")).Where(w => w.Length > 2 && !query.Contains(w, StringComparison.OrdinalIgnoreCase))
+                .Distinct().Take(8).Select(w => query + " " + w).Select(w => "<" + tag + "><a href=\"" + path + Uri.EscapeDataString(w) + "\">" + Enc(w) + "</a></" + tag + ">"));
         }
 
         static string Enc(string text)
@@ -163,9 +163,7 @@ namespace SearchSite
                 b.Append("<div class=\"result c-container\" id=\"" + ++pos + "\"><h3 class=\"t\"><a href=\"http://www.baidu.com/link?url=" + Uri.EscapeDataString(p.Url)
                     + "\">" + Enc(p.Title) + "</a></h3><div class=\"c-abstract\">" + Enc(p.Text) + "</div><div class=\"f13\"><a class=\"c-showurl\">"
                     + Enc(p.Display) + Nbsp + p.Date + "</a> - <a class=\"m\">百度快照</a></div></div>");
-            b.Append("</div></div><div id=\"rs\"><div class=\"tt\">相关搜索</div><table><tr>");
-            foreach (string w in Related(wd, hits))
-                b.Append("<th><a href=\"/s?wd=" + Uri.EscapeDataString(w) + "\">" + Enc(w) + "</a></th>");
+            b.Append("</div></div><div id=\"rs\"><div class=\"tt\">相关搜索</div><table><tr>" + RelatedLinks(wd, hits, "/s?wd=", "th"));
             return Document(wd + "_百度搜索", b.Append("</tr></table></div></div></div>").ToString());
         }
 
@@ -177,9 +175,7 @@ namespace SearchSite
             foreach (Page p in hits.Skip(first - 1).Take(10))
                 b.Append("<li class=\"b_algo\"><h2><a href=\"" + Enc(p.Url) + "\">" + Enc(p.Title) + "</a></h2><div class=\"b_caption\"><div class=\"b_attribution\"><cite>"
                     + Enc(p.Display) + "</cite> " + p.Date + "</div><p>" + Enc(p.Text) + "</p></div></li>");
-            b.Append("</ol><div id=\"b_context\"><ol class=\"b_vList\">");
-            foreach (string w in Related(q, hits))
-                b.Append("<li><a href=\"/search?q=" + Uri.EscapeDataString(w) + "\">" + Enc(w) + "</a></li>");
+            b.Append("</ol><div id=\"b_context\"><ol class=\"b_vList\">" + RelatedLinks(q, hits, "/search?q=", "li"));
             return Document(q + " - 必应", b.Append("</ol></div></div>").ToString());
         }
 
@@ -218,9 +214,7 @@ namespace SearchSite
             foreach (Page p in hits.Take(num))
                 b.Append("<div class=\"rb\" id=\"rb_" + pos++ + "\"><h3 class=\"pt\"><a href=\"" + Enc(p.Url) + "\">" + Enc(p.Title) + "</a></h3><div class=\"ft\">"
                     + Enc(p.Text) + "</div><div class=\"fb\"><cite>" + Enc(p.Display) + " - " + p.Date + "</cite></div></div>");
-            b.Append("</div><div class=\"hint\"><table><tr>");
-            foreach (string w in Related(query, hits))
-                b.Append("<td><a href=\"/web?query=" + Uri.EscapeDataString(w) + "\">" + Enc(w) + "</a></td>");
+            b.Append("</div><div class=\"hint\"><table><tr>" + RelatedLinks(query, hits, "/web?query=", "td"));
             return Document(query + " - 搜狗搜索", b.Append("</tr></table></div>").ToString());
         }
 
@@ -244,9 +238,7 @@ namespace SearchSite
             foreach (Page p in hits.Skip(start).Take(10))
                 b.Append("<li class=\"res-list\"><h3><a href=\"" + Enc(p.Url) + "\">" + Enc(p.Title) + "</a></h3><p class=\"res-desc\">" + Enc(p.Text)
                     + "</p><div class=\"res-linkinfo\"><cite>" + Enc(p.Display) + " - 快照" + Nbsp + p.Date + "</cite></div></li>");
-            b.Append("</ul><div class=\"mod-relation\"><div><table><tr>");
-            foreach (string w in Related(q, hits))
-                b.Append("<th><a href=\"/search?q=" + Uri.EscapeDataString(w) + "\">" + Enc(w) + "</a></th>");
+            b.Append("</ul><div class=\"mod-relation\"><div><table><tr>" + RelatedLinks(q, hits, "/search?q=", "th"));
             return Document(q + " - 有道搜索", b.Append("</tr></table></div></div>").ToString());
         }
 
