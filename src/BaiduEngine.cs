@@ -54,7 +54,7 @@ namespace HtmlService.SearchEngine
 
                 int totalcount = 0;
 
-                string url = string.Format(urlTemplate, keyword);
+                string url = string.Format(urlTemplate, Uri.EscapeDataString(keyword));
                 string error = string.Empty;
                 string content = GetResponseContent(url, out error, true, Convert.ToInt32(ProxyType));
 
@@ -96,7 +96,15 @@ namespace HtmlService.SearchEngine
                         continue;
                     }
                     IHtmlAttribute linkAtt = linkTop.Attribute("href");
-                    IHtmlElement lnks = ele.Find(".f13 > .c-showurl").SingleOrDefault();
+                    IHtmlElement lnks = null;
+                    try
+                    {
+                        lnks = ele.FindSingle(".f13 > .c-showurl");
+                    }
+                    catch (Exception ex)
+                    {
+                        continue;
+                    }
                     string realLink = "";
                     if (lnks != null)
                     {
@@ -179,7 +187,7 @@ namespace HtmlService.SearchEngine
 
             string ourl = string.Empty;
 
-            string url = string.Format(urlTemplate, keyword);
+            string url = string.Format(urlTemplate, Uri.EscapeDataString(keyword));
             ourl = url;
             string error = string.Empty;
             int totalcount = 0;//最后返回相关记录数
@@ -197,10 +205,8 @@ namespace HtmlService.SearchEngine
 
                 if (error != string.Empty)
                 {
-                    // On a failed request or verification page the whole scan restarts with the
-                    // same template, with no retry limit, so a lasting block recurses until the
-                    // stack runs out.
-                    return Overshot(keyword, "https://www.baidu.com/s?wd={0}&&rn=50");
+                    // A failed request or verification page ends the scan with null.
+                    return null;
                 }
 
                 TextReader textReader = new StringReader(content);
@@ -209,7 +215,7 @@ namespace HtmlService.SearchEngine
                 IHtmlAttribute metaAttrib = doc.FindFirst("form").Attribute("action");
                 if (metaAttrib != null && metaAttrib.AttributeValue.Contains("verify.baidu.com/verify"))
                 {
-                    return Overshot(keyword, "https://www.baidu.com/s?wd={0}&&rn=50");
+                    return null;
                 }
                 IEnumerable<IHtmlElement> eles = doc.Find("body > div > div > div > div > div");
                 // nRank starts at the page offset (0 or 50) and is raised for every block,
@@ -223,7 +229,7 @@ namespace HtmlService.SearchEngine
 
                     var countEle = doc.FindSingle(".nums");
                     if (countEle != null)
-                        int.TryParse(countEle.InnerText().Replace("百度为您找到相关结果约", "").Replace("个", "").Replace(",", ""), out totalcount);
+                        int.TryParse(countEle.InnerText().Replace("百度为您找到相关结果约", "").Replace("搜索工具", "").Replace("个", "").Replace(",", ""), out totalcount);
 
                     IHtmlElement rsEle = doc.FindFirst("div#rs");
                     if (rsEle != null)
@@ -333,7 +339,7 @@ namespace HtmlService.SearchEngine
 
             string ourl = string.Empty;
 
-            string url = string.Format(urlTemplate, keyword);
+            string url = string.Format(urlTemplate, Uri.EscapeDataString(keyword));
             ourl = url;
             string error = string.Empty;
             int totalcount = 0;//最后返回相关记录数
@@ -351,9 +357,8 @@ namespace HtmlService.SearchEngine
 
                 if (error != string.Empty)
                 {
-                    // On failure this falls back to the counting scan, which returns counts but
-                    // never sets Rank, so the caller gets Rank 0.
-                    return Overshot(keyword,  "https://www.baidu.com/s?wd={0}&&rn=50");
+                    // On failure this falls back to the rank check of the first 50 results.
+                    return Overshot(keyword, shorturl, "https://www.baidu.com/s?wd={0}&&rn=50");
                 }
 
                 TextReader textReader = new StringReader(content);
@@ -362,10 +367,16 @@ namespace HtmlService.SearchEngine
                 IHtmlAttribute metaAttrib = doc.FindFirst("form").Attribute("action");
                 if (metaAttrib != null && metaAttrib.AttributeValue.Contains("verify.baidu.com/verify"))
                 {
-                    return Overshot(keyword, "https://www.baidu.com/s?wd={0}&&rn=50");
+                    return Overshot(keyword, shorturl, "https://www.baidu.com/s?wd={0}&&rn=50");
                 }
                 IEnumerable<IHtmlElement> eles = doc.Find("body > div > div > div > div > div");
                 int nRank = currentPage - 50;
+                if (nRank == 0)
+                {
+                    IHtmlElement textEle = doc.FindFirst(".nums");
+                    if (textEle != null)
+                        int.TryParse(textEle.InnerText().Replace("百度为您找到相关结果约", "").Replace("搜索工具", "").Replace("个", "").Replace(",", ""), out totalcount);
+                }
                 
                 foreach (IHtmlElement ele in eles)
                 {
@@ -412,8 +423,9 @@ namespace HtmlService.SearchEngine
              }
                sResult.KeyWord = keyword;
                sResult.SearchEngine = Enum.GetName(typeof(EngineType), EngineType);
-               // totalcount is never read from the page here, so RecordCount is always 0.
+               // totalcount is read from the first page.
                sResult.RecordCount = totalcount;
+               sResult.LinkUrl = shorturl;
                sResult.Area = "WuXi";
             return sResult;
         }
@@ -482,9 +494,11 @@ namespace HtmlService.SearchEngine
                 // Redirects are not followed so that the Location header gives the target; a
                 // request without one throws and the input URL is returned instead.
                 htreq.AllowAutoRedirect = false;
-                WebResponse wp = (WebResponse)htreq.GetResponse();
-                string url = wp.Headers.GetValues("Location")[0];
-                returnResult = url;
+                using (WebResponse wp = (WebResponse)htreq.GetResponse())
+                {
+                    string url = wp.Headers.GetValues("Location")[0];
+                    returnResult = url;
+                }
             }catch
             {
                 returnResult = linkurl; 
@@ -593,8 +607,8 @@ namespace HtmlService.SearchEngine
 
             if (error != string.Empty)
             {
-                // Errors and verification pages retry by calling itself with no limit or delay.
-                return GetSite(linkDomain);
+                // Errors and verification pages end the count with null.
+                return null;
             }
 
             TextReader textReader = new StringReader(content);
@@ -603,7 +617,7 @@ namespace HtmlService.SearchEngine
             IHtmlAttribute metaAttrib = doc.FindFirst("form").Attribute("action");
             if (metaAttrib != null && metaAttrib.AttributeValue.Contains("/verify.baidu.com/verify"))
             {
-                return GetSite(linkDomain);
+                return null;
             }
             // Takes the count from the site box first and falls back to the first bold text in the
             // results column.
@@ -626,7 +640,7 @@ namespace HtmlService.SearchEngine
                 {
                     IHtmlElement lnkIsrFirst = eleIsrFirst.FindSingle("a");
                     isDomainInFirst = GetRedirectUrl(lnkIsrFirst.Attribute("href").AttributeValue).
-                        Replace("http://", "").Replace("/", "").Replace("www.", "")
+                        Replace("https://", "").Replace("http://", "").Replace("/", "").Replace("www.", "")
                         == linkDomain.Replace("http://", "").Replace("/", "").Replace("www.", "");
                 }
                 IHtmlElement isNewUrl = doc.FindFirst(".f13 > .c-showurl");
@@ -652,13 +666,20 @@ namespace HtmlService.SearchEngine
         public override void Overshot(object state)
         {
             OvershotState os = (OvershotState)state;
-            if (os.urlTemplate == string.Empty)
+            try
             {
-                os.searchResult = Overshot(os.keyword, os.linkdomain, "https://www.baidu.com/s?wd={0}&&rn=50");
+                if (os.urlTemplate == string.Empty)
+                {
+                    os.searchResult = Overshot(os.keyword, os.linkdomain, "https://www.baidu.com/s?wd={0}&&rn=50");
+                }
+                else
+                {
+                    os.searchResult = Overshot(os.keyword, os.linkdomain, os.urlTemplate);
+                }
             }
-            else
+            catch (Exception)
             {
-                os.searchResult = Overshot(os.keyword, os.linkdomain, os.urlTemplate);
+                // A lookup that throws leaves the result null, and the event is still set.
             }
             // 通知主线程,我完成了 
             os.manualEvent.Set();
@@ -671,7 +692,14 @@ namespace HtmlService.SearchEngine
         public override void GetSite(object state)
         {
             SiteState ss = (SiteState)state;
-            ss.siteResult = GetSite(ss.linkdomain);
+            try
+            {
+                ss.siteResult = GetSite(ss.linkdomain);
+            }
+            catch (Exception)
+            {
+                // A lookup that throws leaves the result null, and the event is still set.
+            }
             // 通知主线程,我完成了 
             ss.manualEvent.Set();
         }

@@ -31,7 +31,7 @@ namespace HtmlService.SearchEngine
             for (int i = 1; i <= totalPage; i++)
             {
                 // Page i starts at result (i-1)*10+1, so page 3 asks for first=21.
-                string url = string.Format(urlTemplate, keyword, (i - 1) * 10 + 1);
+                string url = string.Format(urlTemplate, Uri.EscapeDataString(keyword), (i - 1) * 10 + 1);
                 string error = string.Empty;
                 string content = GetResponseContent(url, out error, true, 0);
                 if (error != string.Empty)
@@ -82,7 +82,7 @@ namespace HtmlService.SearchEngine
                         {
                             // The cite holds the URL, so it is removed to leave only the date
                             // text.
-                            linkDs.FindSingle("cite").Remove();
+                            linkDs.FindSingle("cite")?.Remove();
                             captureTime = GetSnapshotTime(linkDs.InnerText());
                         }
                         if (captureAddress == string.Empty)
@@ -136,13 +136,20 @@ namespace HtmlService.SearchEngine
         public override void Overshot(object state)
         {
             OvershotState os = (OvershotState)state;
-            if (os.urlTemplate == string.Empty)
+            try
             {
-                os.searchResult = Overshot(os.keyword, os.linkdomain, "http://cn.bing.com/search?q={0}&first={1}&FORM=PERE4");
+                if (os.urlTemplate == string.Empty)
+                {
+                    os.searchResult = Overshot(os.keyword, os.linkdomain, "http://cn.bing.com/search?q={0}&first={1}&FORM=PERE4");
+                }
+                else
+                {
+                    os.searchResult = Overshot(os.keyword, os.linkdomain, os.urlTemplate);
+                }
             }
-            else
+            catch (Exception)
             {
-                os.searchResult = Overshot(os.keyword, os.linkdomain, os.urlTemplate);
+                // A lookup that throws leaves the result null, and the event is still set.
             }
             // 通知主线程,我完成了 
             os.manualEvent.Set();
@@ -155,7 +162,14 @@ namespace HtmlService.SearchEngine
         public override void GetSite(object state)
         {
             SiteState as_State = (SiteState)state;
-            as_State.siteResult = GetSite(as_State.linkdomain);
+            try
+            {
+                as_State.siteResult = GetSite(as_State.linkdomain);
+            }
+            catch (Exception)
+            {
+                // A lookup that throws leaves the result null, and the event is still set.
+            }
             // 通知主线程,我完成了 
             as_State.manualEvent.Set();
         }
@@ -192,8 +206,8 @@ namespace HtmlService.SearchEngine
                 if (eleIsrFirst != null)
                 {
                     IHtmlElement lnkIsrFirst = eleIsrFirst.FindSingle("h2 > a");
-                    bool isDomainInFirst = lnkIsrFirst.Attribute("href").AttributeValue.Replace("http://", "").Replace("/", "").Replace("www.", "")
-                        == linkDomain;
+                    bool isDomainInFirst = lnkIsrFirst != null && lnkIsrFirst.Attribute("href").AttributeValue.Replace("https://", "").Replace("http://", "").Replace("/", "").Replace("www.", "")
+                        == linkDomain.Replace("www.", "");
                     // A result is built only when there is a first organic result, so a domain
                     // with a count but no result shown returns null.
                     rultItem = new SiteResult();

@@ -52,10 +52,14 @@ namespace HtmlService.SearchEngine
 
             IHtmlElement expireElement = null;
             IHtmlElement shElment = doc.FindFirst("#sh_info");
+            if (shElment == null)
+                return null;
             var lis = shElment.Find("li");
             foreach (IHtmlElement li in lis)
             {
                 IHtmlElement divElment = li.FindFirst("div");
+                if (divElment == null)
+                    continue;
                 string strdetect = divElment.InnerText();
                 // The expiry row is found only by this exact label text; if no row matches,
                 // expireElement stays null and the method returns null.

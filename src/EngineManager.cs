@@ -141,9 +141,10 @@ namespace HtmlService.SearchEngine
                 // results line up after the wait.
                 ThreadPool.QueueUserWorkItem(new WaitCallback(GetDefaultEngine(egleggeds[i]).Overshot), states[i]);
             }
-            // WaitAll takes at most 64 handles; it blocks until every worker has set its event,
-            // and a worker that throws never sets it.
+            // WaitAll blocks until every worker has set its event; the engines set it even when
+            // their lookup throws.
             WaitHandle.WaitAll(manualevents);
+            foreach (ManualResetEvent manualevent in manualevents) manualevent.Close();
             for (int i = 0; i < egleggeds.Count; i++)
             {
                 // Entries can be null when an engine failed or found no match.
@@ -183,8 +184,8 @@ namespace HtmlService.SearchEngine
             {
                 ThreadPool.QueueUserWorkItem(new WaitCallback(GetDefaultEngine("baidu").Overshot), states[i]);
             }
-            // More than 64 keywords exceed the WaitAll handle limit.
-            WaitHandle.WaitAll(manualevents);
+            // Each event is waited on in turn, since WaitAll takes at most 64 handles.
+            foreach (ManualResetEvent manualevent in manualevents) using (manualevent) manualevent.WaitOne();
             for (int i = 0; i < keycollection.Count; i++)
             {
                 searchdict.Add(states[i].searchResult);
@@ -216,6 +217,7 @@ namespace HtmlService.SearchEngine
                 ThreadPool.QueueUserWorkItem(new WaitCallback(GetDefaultEngine(egleggeds[i]).GetSite), states[i]);
             }
             WaitHandle.WaitAll(manualevents);
+            foreach (ManualResetEvent manualevent in manualevents) manualevent.Close();
             for (int i = 0; i < egleggeds.Count; i++)
             {
                 sitedict.Add(egleggeds[i], states[i].siteResult);
@@ -244,7 +246,7 @@ namespace HtmlService.SearchEngine
             {
                 ThreadPool.QueueUserWorkItem(new WaitCallback(MultiOvershot), states[i]);
             }
-            WaitHandle.WaitAll(manualevents);
+            foreach (ManualResetEvent manualevent in manualevents) using (manualevent) manualevent.WaitOne();
             //保证返回的顺序和保存的词剧的顺序一致
             for (int i = 0; i < states.Count; i++)
             {

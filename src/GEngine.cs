@@ -33,7 +33,7 @@ namespace HtmlService.SearchEngine
             if (base.Overshot(keyword, shorturl, urlTemplate) != null) return null;
             // All ranked results come from a single page sized by GetDefaultItemMaxNo, so the rank
             // can never exceed that number.
-            string url = string.Format(urlTemplate, keyword, EngineManager.GetDefaultItemMaxNo());
+            string url = string.Format(urlTemplate, Uri.EscapeDataString(keyword), EngineManager.GetDefaultItemMaxNo());
             string exceptionString = string.Empty;
             string responseResult = GetResponseContent(url, out exceptionString);
             // The doctype is stripped before parsing. The replace runs before the error check, so
@@ -122,13 +122,20 @@ namespace HtmlService.SearchEngine
         public override void Overshot(object state)
         {
             OvershotState currentState = (OvershotState)state;
-            if (currentState.urlTemplate == string.Empty)
+            try
             {
-                currentState.searchResult = Overshot(currentState.keyword, currentState.linkdomain, @"https://www.google.com.hk/search?ie=UTF-8&safe=strict&num={1}&q={0}");
+                if (currentState.urlTemplate == string.Empty)
+                {
+                    currentState.searchResult = Overshot(currentState.keyword, currentState.linkdomain, @"https://www.google.com.hk/search?ie=UTF-8&safe=strict&num={1}&q={0}");
+                }
+                else
+                {
+                    currentState.searchResult = Overshot(currentState.keyword, currentState.linkdomain, currentState.urlTemplate);
+                }
             }
-            else
+            catch (Exception)
             {
-                currentState.searchResult = Overshot(currentState.keyword, currentState.linkdomain, currentState.urlTemplate);
+                // A lookup that throws leaves the result null, and the event is still set.
             }
             currentState.manualEvent.Set();
         }
@@ -136,7 +143,14 @@ namespace HtmlService.SearchEngine
         public override void GetSite(object state)
         {
             SiteState currentState = (SiteState)state;
-            currentState.siteResult = GetSite(currentState.linkdomain);
+            try
+            {
+                currentState.siteResult = GetSite(currentState.linkdomain);
+            }
+            catch (Exception)
+            {
+                // A lookup that throws leaves the result null, and the event is still set.
+            }
             currentState.manualEvent.Set();
         }
 
@@ -169,7 +183,7 @@ namespace HtmlService.SearchEngine
             var ele = doc.FindFirst(".g > .rc > .r > a");
             if (ele != null)
             {
-                bool inFirst = ele.Attribute("href").AttributeValue.Replace("http://", "").Replace("/", "").Replace("www.", "") == linkDomain ? true : false;
+                bool inFirst = ele.Attribute("href").AttributeValue.Replace("https://", "").Replace("http://", "").Replace("/", "").Replace("www.", "") == linkDomain.Replace("www.", "") ? true : false;
                 result = new SiteResult();
                 result.SiteNum = siteNum.ToString();
                 result.Domain = linkDomain;

@@ -25,7 +25,7 @@ namespace HtmlService.SearchEngine
             {
                 if (result.Rank == 0)
                 {
-                    string leadurl = string.Format(urlTemplate, keyword,i);
+                    string leadurl = string.Format(urlTemplate, Uri.EscapeDataString(keyword),i);
                     // Overshot replaces result, so a page with no match resets Rank to 0 and the
                     // next page is tried.
                     result = this.Overshot(keyword, shorturl, leadurl);

@@ -25,7 +25,7 @@ namespace HtmlService.SearchEngine
                 if (result.Rank == 0)
                 {
                     // Baidu takes a result offset, so pages 1 to 3 send pn 0, 10 and 20.
-                    string leadurl = string.Format(urlTemplate, keyword, (i - 1) * 10);
+                    string leadurl = string.Format(urlTemplate, Uri.EscapeDataString(keyword), (i - 1) * 10);
                     // Unlike the other mobile engines, Overshot never returns null here, so no
                     // null check is made.
                     result = this.Overshot(keyword, shorturl, leadurl);

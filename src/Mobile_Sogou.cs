@@ -25,7 +25,7 @@ namespace HtmlService.SearchEngine
                 if (result.Rank == 0)
                 {
                     // Sogou's p parameter is the page number 1 to 3, not an offset.
-                    string leadurl = string.Format(urlTemplate, keyword, i);
+                    string leadurl = string.Format(urlTemplate, Uri.EscapeDataString(keyword), i);
                     result = this.Overshot(keyword, shorturl, leadurl);
                     // A failed fetch returns null and ends the loop, so the method can return
                     // null.

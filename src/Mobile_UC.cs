@@ -18,8 +18,11 @@ namespace HtmlService.SearchEngine
                 // page with a hit.
                 if (result.Rank == 0)
                 {
-                    string url = string.Format(urlTemplate, keyword, i);
+                    string url = string.Format(urlTemplate, Uri.EscapeDataString(keyword), i);
                     result = Overshot(keyword, shorturl, url);
+                    // A fetch error stops the search and returns null.
+                    if (result == null)
+                        break;
                 }
                 if (result.Rank > 0)
                 {

@@ -72,15 +72,17 @@ namespace HtmlService.SearchEngine
                 httpWebReq.UserAgent = "Mozilla/5.0 (Windows NT 6.1; WOW64) AppleWebKit/537.36 (KHTML, like Gecko) Chrome/35.0.1916";
                 httpWebReq.AllowAutoRedirect = allowAutoRedirect;
                 if (ProxyType != 0 && OvershotProxy != null) httpWebReq.Proxy = OvershotProxy;
-                WebResponse httpResp = httpWebReq.GetResponse();
-                Stream respStream;
-                respStream = httpResp.GetResponseStream();
-                StreamReader streamRd = new System.IO.StreamReader(respStream);
-                strceshi = streamRd.ReadToEnd();
-                // Every successfully read body is also handed to the raw snapshot dump. Its -1
-                // result is ignored, so a failed dump never affects the returned content.
-                SavawithShotSection(linkurl, strceshi);
-                streamRd.Close();
+                using (WebResponse httpResp = httpWebReq.GetResponse())
+                {
+                    Stream respStream;
+                    respStream = httpResp.GetResponseStream();
+                    StreamReader streamRd = new System.IO.StreamReader(respStream);
+                    strceshi = streamRd.ReadToEnd();
+                    // Every successfully read body is also handed to the raw snapshot dump. Its -1
+                    // result is ignored, so a failed dump never affects the returned content.
+                    SavawithShotSection(linkurl, strceshi);
+                    streamRd.Close();
+                }
             }
             catch (Exception ex)
             {
@@ -271,14 +273,14 @@ namespace HtmlService.SearchEngine
                 string skeyword = string.Format("{2}\\{0}\\{1}", DateTime.Today.ToShortDateString().Replace("/", "-"), dirSeries, dir);
                 if (!System.IO.Directory.Exists(skeyword))
                     System.IO.Directory.CreateDirectory(skeyword);
-                // Hour > 12 means 12:30 still counts as "am" and 13:00 as "pm". Each half-day
+                // Hours from 12 on count as "pm", so 12:30 is "pm" and 11:59 "am". Each half-day
                 // keeps one file per domain and keyword, and a later save overwrites it.
                 shotFileName = string.Format(@"{4}\{0}\{1}\{5}-{2}-{3}.html",
                     DateTime.Today.ToShortDateString().Replace("/", "-"), 
                     dirSeries, domainName.Replace("http://", "").Replace("/", "").Replace("www.", ""), 
                     keyword, 
                     dir,
-                    DateTime.Now.Hour > 12 ? "pm" : "am");
+                    DateTime.Now.Hour >= 12 ? "pm" : "am");
                 if (!IsFileInFolder(skeyword, shotFileName))
                 {
                     shotFileName = string.Empty;
@@ -365,7 +367,7 @@ namespace HtmlService.SearchEngine
             {
                 domainobj += "/";
             }
-            return doaminsrc.Replace("http://", "").Replace("www.", "").Trim().ToLower().StartsWith(domainobj.Replace("http://", "").Replace("www.", "").Trim().ToLower());
+            return doaminsrc.Replace("https://", "").Replace("http://", "").Replace("www.", "").Trim().ToLower().StartsWith(domainobj.Replace("http://", "").Replace("www.", "").Trim().ToLower());
         }
 
         public bool IsContainDomain1(string doaminsrc, string domainobj)

@@ -33,7 +33,7 @@ namespace HtmlService.SearchEngine
             int maxPage = EngineManager.GetDefaultItemMaxNo() / 10;
             for (int m = 1; m <= maxPage; m++)
             {
-                string url = string.Format(urlTemplate, keyword, m);
+                string url = string.Format(urlTemplate, Uri.EscapeDataString(keyword), m);
                 string exceptionString = string.Empty;
                 string responseResult = GetResponseContent(url, out exceptionString);
                 if (exceptionString != string.Empty)
@@ -98,13 +98,20 @@ namespace HtmlService.SearchEngine
         public override void Overshot(object state)
         {
             OvershotState currentState = (OvershotState)state;
-            if (currentState.urlTemplate == string.Empty)
+            try
             {
-                currentState.searchResult = Overshot(currentState.keyword, currentState.linkdomain, @"https://www.haosou.com/s?q={0}&pn={1}");
+                if (currentState.urlTemplate == string.Empty)
+                {
+                    currentState.searchResult = Overshot(currentState.keyword, currentState.linkdomain, @"https://www.haosou.com/s?q={0}&pn={1}");
+                }
+                else
+                {
+                    currentState.searchResult = Overshot(currentState.keyword, currentState.linkdomain, currentState.urlTemplate);
+                }
             }
-            else
+            catch (Exception)
             {
-                currentState.searchResult = Overshot(currentState.keyword, currentState.linkdomain, currentState.urlTemplate);
+                // A lookup that throws leaves the result null, and the event is still set.
             }
             currentState.manualEvent.Set();
         }
@@ -112,7 +119,14 @@ namespace HtmlService.SearchEngine
         public override void GetSite(object state)
         {
             SiteState currentState = (SiteState)state;
-            currentState.siteResult = GetSite(currentState.linkdomain);
+            try
+            {
+                currentState.siteResult = GetSite(currentState.linkdomain);
+            }
+            catch (Exception)
+            {
+                // A lookup that throws leaves the result null, and the event is still set.
+            }
             currentState.manualEvent.Set();
         }
 
@@ -122,7 +136,7 @@ namespace HtmlService.SearchEngine
         /// </summary>
         public override IndexResult GetIndexRate(string keyword, int dayNumber = 30,string area = "%E5%85%A8%E5%9B%BD")
         { 
-            string url = string.Format(@"http://index.haosou.com/index.php?a=overviewJson&q={0}&area={1}", keyword, area);
+            string url = string.Format(@"http://index.haosou.com/index.php?a=overviewJson&q={0}&area={1}", Uri.EscapeDataString(keyword), area);
             string exceptionString = string.Empty;
             string responseResult = GetResponseContent(url, out exceptionString);
             if (exceptionString != string.Empty)
@@ -200,7 +214,7 @@ namespace HtmlService.SearchEngine
                 {
                     // FindSingle is assumed to find exactly one title link inside the first block.
                     var ele2 = ele1.FindSingle("h3 > a");
-                    bool inFirst = ele2.Attribute("href").AttributeValue.Replace("http://", "").Replace("/", "").Replace("www.", "") == linkDomain ? true : false;
+                    bool inFirst = ele2.Attribute("href").AttributeValue.Replace("https://", "").Replace("http://", "").Replace("/", "").Replace("www.", "") == linkDomain.Replace("www.", "") ? true : false;
                     result = new SiteResult();
                     result.SiteNum = siteNum;
                     result.Domain = linkDomain;

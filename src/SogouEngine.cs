@@ -26,7 +26,7 @@ namespace HtmlService.SearchEngine
             int recordCount = 0;
             if (base.Overshot(keyword, shorturl, urlTemplate) != null) return null;
             // The count is fixed at 50 per request. GetDefaultItemMaxNo is ignored here.
-            string url = string.Format(urlTemplate, keyword, 50);
+            string url = string.Format(urlTemplate, Uri.EscapeDataString(keyword), 50);
             string exceptionString = string.Empty;
             string responseResult = GetResponseContent(url, out exceptionString);
             if (exceptionString != string.Empty)
@@ -112,13 +112,20 @@ namespace HtmlService.SearchEngine
         public override void Overshot(object state)
         {
             OvershotState currentState = (OvershotState)state;
-            if (currentState.urlTemplate == string.Empty)
+            try
             {
-                currentState.searchResult = Overshot(currentState.keyword, currentState.linkdomain, @"https://www.sogou.com/sogou?query={0}&ie=utf8&_ast=&_asf=null&w=01029901&pid=&duppid=1&cid=&cid=&num={1}");
+                if (currentState.urlTemplate == string.Empty)
+                {
+                    currentState.searchResult = Overshot(currentState.keyword, currentState.linkdomain, @"https://www.sogou.com/sogou?query={0}&ie=utf8&_ast=&_asf=null&w=01029901&pid=&duppid=1&cid=&cid=&num={1}");
+                }
+                else
+                {
+                    currentState.searchResult = Overshot(currentState.keyword, currentState.linkdomain, currentState.urlTemplate);
+                }
             }
-            else
+            catch (Exception)
             {
-                currentState.searchResult = Overshot(currentState.keyword, currentState.linkdomain, currentState.urlTemplate);
+                // A lookup that throws leaves the result null, and the event is still set.
             }
             currentState.manualEvent.Set();
         }
@@ -126,7 +133,14 @@ namespace HtmlService.SearchEngine
         public override void GetSite(object state)
         {
             SiteState currentState = (SiteState)state;
-            currentState.siteResult = GetSite(currentState.linkdomain);
+            try
+            {
+                currentState.siteResult = GetSite(currentState.linkdomain);
+            }
+            catch (Exception)
+            {
+                // A lookup that throws leaves the result null, and the event is still set.
+            }
             currentState.manualEvent.Set();
         }
 
@@ -171,7 +185,7 @@ namespace HtmlService.SearchEngine
                 var ele1 = doc.FindFirst(".rb > .pt > a");
                 if (ele1 != null)
                 {
-                    bool inFirst = ele1.Attribute("href").AttributeValue.Replace("http://", "").Replace("/", "").Replace("www.", "") == linkDomain ? true : false;
+                    bool inFirst = ele1.Attribute("href").AttributeValue.Replace("https://", "").Replace("http://", "").Replace("/", "").Replace("www.", "") == linkDomain.Replace("www.", "") ? true : false;
                     result = new SiteResult();
                     result.SiteNum = siteNum;
                     result.Domain = linkDomain;

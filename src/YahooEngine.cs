@@ -32,7 +32,7 @@ namespace HtmlService.SearchEngine
             // m takes only the values 1 and 51. maxPage is computed but does not limit the loop.
             for (int m = 1; m <= 100; m = m + 50)
             {
-                string url = string.Format(urlTemplate, keyword, m);
+                string url = string.Format(urlTemplate, Uri.EscapeDataString(keyword), m);
                 string exceptionString = string.Empty;
                 string responseResult = GetResponseContent(url, out exceptionString);
                 if (exceptionString != string.Empty)
@@ -110,13 +110,20 @@ namespace HtmlService.SearchEngine
         public override void Overshot(object state)
         {
             OvershotState currentState = (OvershotState)state;
-            if (currentState.urlTemplate == string.Empty)
+            try
             {
-                currentState.searchResult = Overshot(currentState.keyword, currentState.linkdomain, @"https://search.yahoo.com/search?p={0}&fp=1&ei=UTF-8&fr=yfp-t-901&save=0&&b={1}&pz=100");
+                if (currentState.urlTemplate == string.Empty)
+                {
+                    currentState.searchResult = Overshot(currentState.keyword, currentState.linkdomain, @"https://search.yahoo.com/search?p={0}&fp=1&ei=UTF-8&fr=yfp-t-901&save=0&&b={1}&pz=100");
+                }
+                else
+                {
+                    currentState.searchResult = Overshot(currentState.keyword, currentState.linkdomain, currentState.urlTemplate);
+                }
             }
-            else
+            catch (Exception)
             {
-                currentState.searchResult = Overshot(currentState.keyword, currentState.linkdomain, currentState.urlTemplate);
+                // A lookup that throws leaves the result null, and the event is still set.
             }
             currentState.manualEvent.Set();
         }
@@ -124,7 +131,14 @@ namespace HtmlService.SearchEngine
         public override void GetSite(object state)
         {
             SiteState currentState = (SiteState)state;
-            currentState.siteResult = GetSite(currentState.linkdomain);
+            try
+            {
+                currentState.siteResult = GetSite(currentState.linkdomain);
+            }
+            catch (Exception)
+            {
+                // A lookup that throws leaves the result null, and the event is still set.
+            }
             currentState.manualEvent.Set();
         }
 

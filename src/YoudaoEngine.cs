@@ -36,7 +36,7 @@ namespace HtmlService.SearchEngine
                 // start offsets 0, 10, 20, 30 and 40; a MaxNo below 10 fetches nothing.
                 for (int mPageNo = 1; mPageNo <= maxItemNo / 10; mPageNo++)  // (十个为一组)
                 {
-                    string url = string.Format(urlTemplate, keyword, (mPageNo - 1) * 10);
+                    string url = string.Format(urlTemplate, Uri.EscapeDataString(keyword), (mPageNo - 1) * 10);
 
                     string error = string.Empty;
                     string content = SearchEngine.GetResponseContent(url, out error, true, 0);
@@ -152,14 +152,21 @@ namespace HtmlService.SearchEngine
         public override void Overshot(object state)
         {
             OvershotState state1 = (OvershotState)state;
-            // An empty template falls back to the default search URL used by the other overload.
-            if (state1.urlTemplate == string.Empty)
+            try
             {
-                state1.searchResult = this.Overshot(state1.keyword, state1.linkdomain, @"http://www.youdao.com/search?q={0}&start={1}");
+                // An empty template falls back to the default search URL used by the other overload.
+                if (state1.urlTemplate == string.Empty)
+                {
+                    state1.searchResult = this.Overshot(state1.keyword, state1.linkdomain, @"http://www.youdao.com/search?q={0}&start={1}");
+                }
+                else
+                {
+                    state1.searchResult = this.Overshot(state1.keyword, state1.linkdomain, state1.urlTemplate);
+                }
             }
-            else
+            catch (Exception)
             {
-                state1.searchResult = this.Overshot(state1.keyword, state1.linkdomain, state1.urlTemplate);
+                // A lookup that throws leaves the result null, and the event is still set.
             }
             state1.manualEvent.Set();
         }
@@ -171,7 +178,14 @@ namespace HtmlService.SearchEngine
         public override void GetSite(object state)
         {
             SiteState state1 = (SiteState)state;
-            state1.siteResult = this.GetSite(state1.linkdomain);
+            try
+            {
+                state1.siteResult = this.GetSite(state1.linkdomain);
+            }
+            catch (Exception)
+            {
+                // A lookup that throws leaves the result null, and the event is still set.
+            }
             state1.manualEvent.Set();
         }
 
@@ -184,9 +198,8 @@ namespace HtmlService.SearchEngine
         /// <returns></returns>
         public override IndexResult GetIndexRate(string keyword, int dayNumber = 30, string area = "%E5%85%A8%E5%9B%BD")
         {
-            // The default area is already URL-encoded, and the keyword is inserted as given with
-            // no encoding.
-            string apiUrl = string.Format(@"http://index.haosou.com/index.php?a=overviewJson&q={0}&area={1}", keyword, area); ;
+            // The default area is already URL-encoded, and the keyword is encoded here.
+            string apiUrl = string.Format(@"http://index.haosou.com/index.php?a=overviewJson&q={0}&area={1}", Uri.EscapeDataString(keyword), area); ;
 
             string error = string.Empty;
             string content = SearchEngine.GetResponseContent(apiUrl, out error, true, 0);
@@ -272,7 +285,7 @@ namespace HtmlService.SearchEngine
                 {
                     //^2.判断是否属于域名本身
                     IHtmlElement linkValueElement = linkelement.FindSingle("h3 > a");
-                    bool isdomaininfirst = linkValueElement.Attribute("href").AttributeValue.Replace("http://", "").Replace("/", "").Replace("www.", "") == linkDomain ? true : false;
+                    bool isdomaininfirst = linkValueElement.Attribute("href").AttributeValue.Replace("https://", "").Replace("http://", "").Replace("/", "").Replace("www.", "") == linkDomain.Replace("www.", "") ? true : false;
                     result = new SiteResult();
                     result.SiteNum = numstring;
                     result.Domain = linkDomain;

@@ -72,8 +72,10 @@ namespace SearchSite
                         url = new Uri(request[1]);
                     Answer answer = site.Answer(url);
                     byte[] body = Encoding.UTF8.GetBytes(answer.Body);
-                    string head = string.Format("HTTP/1.1 {0}\r\nContent-Type: {1}; charset=utf-8\r\nContent-Length: {2}\r\nConnection: close\r\n{3}\r\n",
-                        answer.Status, answer.ContentType, body.Length, answer.Location == null ? "" : "Location: " + answer.Location + "\r\n");
+                    // A client talking to a proxy reads Proxy-Connection, not Connection, to learn that the connection closes.
+                    string head = string.Format("HTTP/1.1 {0}\r\nContent-Type: {1}; charset=utf-8\r\nContent-Length: {2}\r\nConnection: close\r\n{3}{4}\r\n",
+                        answer.Status, answer.ContentType, body.Length, answer.Location == null ? "" : "Location: " + answer.Location + "\r\n",
+                        url.Scheme == "http" ? "Proxy-Connection: close\r\n" : "");
                     await Write(stream, Encoding.ASCII.GetBytes(head));
                     await Write(stream, body);
                     await stream.FlushAsync();

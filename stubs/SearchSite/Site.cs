@@ -154,7 +154,7 @@ namespace SearchSite
         {
             List<Page> hits = Search(wd);
             StringBuilder b = new StringBuilder("<div id=\"wrapper\"><div id=\"head\">" + Form("/s", "wd", wd) + "</div><div id=\"container\">");
-            b.Append("<div class=\"nums\">百度为您找到相关结果约" + Count(hits.Count) + "个</div><div id=\"content_left\">");
+            b.Append("<div class=\"nums\"><span class=\"search_tool\">搜索工具</span>百度为您找到相关结果约" + Count(hits.Count) + "个</div><div id=\"content_left\">");
             if (wd.StartsWith("site:"))
                 b.Append("<div class=\"op_site_box_title\"><span><b>找到相关结果数约" + Count(hits.Count) + "个</b></span></div>");
             b.Append("<div class=\"c-group\">");
@@ -293,8 +293,9 @@ namespace SearchSite
         {
             StringBuilder b = new StringBuilder("<div id=\"sh_info\"><ul><li><div class=\"fl\">域名</div><div class=\"fr\"><span>" + Enc(domain) + "</span></div></li>");
             string[] f;
-            if (whois.TryGetValue(Bare(domain), out f))
-                b.Append("<li><div class=\"fl\">创建时间</div><div class=\"fr\"><span>" + f[2] + "</span></div></li><li><div class=\"fl\">过期时间</div><div class=\"fr\"><span>" + f[3] + "</span></div></li>");
+            if (!whois.TryGetValue(Bare(domain), out f))
+                return Document(domain + " whois", "<p class=\"no-record\">" + Enc(domain) + " 暂无注册信息</p>");
+            b.Append("<li><div class=\"fl\">创建时间</div><div class=\"fr\"><span>" + f[2] + "</span></div></li><li><div class=\"fl\">过期时间</div><div class=\"fr\"><span>" + f[3] + "</span></div></li>");
             return Document(domain + " whois", b.Append("</ul></div>").ToString());
         }
 

@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Net;
 using Xunit;
 
 namespace HtmlService.SearchEngine.Tests
@@ -51,6 +52,29 @@ namespace HtmlService.SearchEngine.Tests
         {
             SearchResult result = new BaiduEngine().Overshot("widget", "farshop.com", "https://www.baidu.com/s?wd={0}&&rn=100");
             Assert.Equal(55, result.Rank);
+            Assert.Equal(60, result.RecordCount);
+            Assert.Equal("farshop.com", result.LinkUrl);
+        }
+
+        [Fact]
+        public void LastingFailureEndsEachLookup()
+        {
+            IWebProxy searchSite = WebRequest.DefaultWebProxy;
+            try
+            {
+                WebRequest.DefaultWebProxy = new WebProxy("127.0.0.1", 9);
+                Assert.Null(new BaiduEngine().GetSite("example.com"));
+                Assert.Null(new BaiduEngine().Overshot("widget", BaiduTemplate));
+                Assert.Null(new Mobile_UC().SearchWord("widget", "example.com"));
+                // The top-100 scan falls back to the rank check, which alone goes through the rank-check proxy.
+                EngineManager.SetWebProxy("127.0.0.1", ((WebProxy)searchSite).Address.Port);
+                Assert.Equal(14, new BaiduEngine().Overshot("widget", "example.com", "https://www.baidu.com/s?wd={0}&&rn=100").Rank);
+            }
+            finally
+            {
+                WebRequest.DefaultWebProxy = searchSite;
+                EngineManager.ClearWebProxy();
+            }
         }
 
         [Fact]

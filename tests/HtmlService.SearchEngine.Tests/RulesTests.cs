@@ -66,6 +66,7 @@ namespace HtmlService.SearchEngine.Tests
 
             Assert.True(engine.IsContainDomain("www.example.com/news/1.html", "example.com"));
             Assert.True(engine.IsContainDomain("http://example.com/", "http://www.example.com/"));
+            Assert.True(engine.IsContainDomain("https://www.example.com/", "example.com"));
             Assert.False(engine.IsContainDomain("www.example.company.com/", "example.com"));
             Assert.False(engine.IsContainDomain("www.example.com", "example.com"));
 

@@ -30,6 +30,13 @@ namespace HtmlService.SearchEngine.Tests
             SiteResult youdao = new YoudaoEngine().GetSite("example.com");
             Assert.Equal("3", youdao.SiteNum);
             Assert.True(youdao.IsDomainInFirst);
+
+            // A site served over https, asked for with its www prefix.
+            foreach (SearchEngine engine in new SearchEngine[] { new BaiduEngine(), new BingEngine(), new GEngine(), new SoEngine(), new SogouEngine(), new YoudaoEngine() })
+                Assert.True(engine.GetSite("www.tidepool.org").IsDomainInFirst, engine.GetType().Name);
+            // Each count follows a redirect, whose connection must be given back.
+            for (int i = 0; i < 21; i++)
+                Assert.NotNull(new BaiduEngine().GetSite("example.com"));
         }
 
         [Fact]
@@ -66,6 +73,7 @@ namespace HtmlService.SearchEngine.Tests
             Assert.Equal(14, new Mobile_Sogou().SearchWord("widget", "example.com").Rank);
             Assert.Equal(14, new Mobile_UC().SearchWord("widget", "example.com").Rank);
             Assert.Equal(1, new Mobile_UC().SearchWord("widget", "widgetworld.com").Rank);
+            Assert.Equal(11, new Mobile_UC().SearchWord("widget", "lumen11.net").Rank);
             Assert.Equal(0, new Mobile_360().SearchWord("widget", "absent.org").Rank);
         }
 
@@ -84,6 +92,17 @@ namespace HtmlService.SearchEngine.Tests
             List<SearchResult> baidu = EngineManager.MutiOvershotOnlyBaidu(
                 new List<string> { "widget", "widget" }, new List<string> { "example.com", "widgetworld.com" });
             Assert.Equal(new[] { 14, 1 }, baidu.Select(r => r.Rank));
+
+            // More keywords than one wait takes handles; the refused rank-check proxy ends each lookup at once.
+            try
+            {
+                EngineManager.SetWebProxy("127.0.0.1", 9);
+                Assert.Equal(65, EngineManager.MutiOvershotOnlyBaidu(Enumerable.Repeat("widget", 65).ToList(), Enumerable.Repeat("example.com", 65).ToList()).Count(r => r.Rank == 0));
+            }
+            finally
+            {
+                EngineManager.ClearWebProxy();
+            }
         }
 
         [Fact]
