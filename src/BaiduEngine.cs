@@ -639,9 +639,7 @@ namespace HtmlService.SearchEngine
                 if (eleIsrFirst != null)
                 {
                     IHtmlElement lnkIsrFirst = eleIsrFirst.FindSingle("a");
-                    isDomainInFirst = GetRedirectUrl(lnkIsrFirst.Attribute("href").AttributeValue).
-                        Replace("https://", "").Replace("http://", "").Replace("/", "").Replace("www.", "")
-                        == linkDomain.Replace("http://", "").Replace("/", "").Replace("www.", "");
+                    isDomainInFirst = IsEqualDomain(GetRedirectUrl(lnkIsrFirst.Attribute("href").AttributeValue), linkDomain);
                 }
                 IHtmlElement isNewUrl = doc.FindFirst(".f13 > .c-showurl");
                 // The site time is the date beside the first display URL, or the placeholder date

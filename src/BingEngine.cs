@@ -206,8 +206,7 @@ namespace HtmlService.SearchEngine
                 if (eleIsrFirst != null)
                 {
                     IHtmlElement lnkIsrFirst = eleIsrFirst.FindSingle("h2 > a");
-                    bool isDomainInFirst = lnkIsrFirst != null && lnkIsrFirst.Attribute("href").AttributeValue.Replace("https://", "").Replace("http://", "").Replace("/", "").Replace("www.", "")
-                        == linkDomain.Replace("www.", "");
+                    bool isDomainInFirst = lnkIsrFirst != null && IsEqualDomain(lnkIsrFirst.Attribute("href").AttributeValue, linkDomain);
                     // A result is built only when there is a first organic result, so a domain
                     // with a count but no result shown returns null.
                     rultItem = new SiteResult();

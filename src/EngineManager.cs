@@ -141,10 +141,8 @@ namespace HtmlService.SearchEngine
                 // results line up after the wait.
                 ThreadPool.QueueUserWorkItem(new WaitCallback(GetDefaultEngine(egleggeds[i]).Overshot), states[i]);
             }
-            // WaitAll blocks until every worker has set its event; the engines set it even when
-            // their lookup throws.
-            WaitHandle.WaitAll(manualevents);
-            foreach (ManualResetEvent manualevent in manualevents) manualevent.Close();
+            // Each event is waited on in turn; the engines set it even when their lookup throws.
+            foreach (ManualResetEvent manualevent in manualevents) using (manualevent) manualevent.WaitOne();
             for (int i = 0; i < egleggeds.Count; i++)
             {
                 // Entries can be null when an engine failed or found no match.
@@ -216,8 +214,7 @@ namespace HtmlService.SearchEngine
             {
                 ThreadPool.QueueUserWorkItem(new WaitCallback(GetDefaultEngine(egleggeds[i]).GetSite), states[i]);
             }
-            WaitHandle.WaitAll(manualevents);
-            foreach (ManualResetEvent manualevent in manualevents) manualevent.Close();
+            foreach (ManualResetEvent manualevent in manualevents) using (manualevent) manualevent.WaitOne();
             for (int i = 0; i < egleggeds.Count; i++)
             {
                 sitedict.Add(egleggeds[i], states[i].siteResult);

@@ -183,7 +183,7 @@ namespace HtmlService.SearchEngine
             var ele = doc.FindFirst(".g > .rc > .r > a");
             if (ele != null)
             {
-                bool inFirst = ele.Attribute("href").AttributeValue.Replace("https://", "").Replace("http://", "").Replace("/", "").Replace("www.", "") == linkDomain.Replace("www.", "") ? true : false;
+                bool inFirst = IsEqualDomain(ele.Attribute("href").AttributeValue, linkDomain);
                 result = new SiteResult();
                 result.SiteNum = siteNum.ToString();
                 result.Domain = linkDomain;

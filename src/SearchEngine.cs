@@ -356,7 +356,7 @@ namespace HtmlService.SearchEngine
         /// <returns></returns>
         public bool IsEqualDomain(string doaminsrc, string domainobj)
         {
-            return doaminsrc.Replace("http://", "").Replace("www.", "").Replace("/","").Trim().ToLower() == domainobj.Replace("http://", "").Replace("www.", "").Replace("/", "").Trim().ToLower();
+            return doaminsrc.Replace("https://", "").Replace("http://", "").Replace("www.", "").Replace("/","").Trim().ToLower() == domainobj.Replace("http://", "").Replace("www.", "").Replace("/", "").Trim().ToLower();
         }
 
         public bool IsContainDomain(string doaminsrc, string domainobj)

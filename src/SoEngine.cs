@@ -214,7 +214,7 @@ namespace HtmlService.SearchEngine
                 {
                     // FindSingle is assumed to find exactly one title link inside the first block.
                     var ele2 = ele1.FindSingle("h3 > a");
-                    bool inFirst = ele2.Attribute("href").AttributeValue.Replace("https://", "").Replace("http://", "").Replace("/", "").Replace("www.", "") == linkDomain.Replace("www.", "") ? true : false;
+                    bool inFirst = IsEqualDomain(ele2.Attribute("href").AttributeValue, linkDomain);
                     result = new SiteResult();
                     result.SiteNum = siteNum;
                     result.Domain = linkDomain;

@@ -185,7 +185,7 @@ namespace HtmlService.SearchEngine
                 var ele1 = doc.FindFirst(".rb > .pt > a");
                 if (ele1 != null)
                 {
-                    bool inFirst = ele1.Attribute("href").AttributeValue.Replace("https://", "").Replace("http://", "").Replace("/", "").Replace("www.", "") == linkDomain.Replace("www.", "") ? true : false;
+                    bool inFirst = IsEqualDomain(ele1.Attribute("href").AttributeValue, linkDomain);
                     result = new SiteResult();
                     result.SiteNum = siteNum;
                     result.Domain = linkDomain;

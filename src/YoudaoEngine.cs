@@ -285,7 +285,7 @@ namespace HtmlService.SearchEngine
                 {
                     //^2.判断是否属于域名本身
                     IHtmlElement linkValueElement = linkelement.FindSingle("h3 > a");
-                    bool isdomaininfirst = linkValueElement.Attribute("href").AttributeValue.Replace("https://", "").Replace("http://", "").Replace("/", "").Replace("www.", "") == linkDomain.Replace("www.", "") ? true : false;
+                    bool isdomaininfirst = IsEqualDomain(linkValueElement.Attribute("href").AttributeValue, linkDomain);
                     result = new SiteResult();
                     result.SiteNum = numstring;
                     result.Domain = linkDomain;

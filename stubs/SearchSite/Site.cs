@@ -291,10 +291,10 @@ namespace SearchSite
 
         string Whois(string domain)
         {
-            StringBuilder b = new StringBuilder("<div id=\"sh_info\"><ul><li><div class=\"fl\">域名</div><div class=\"fr\"><span>" + Enc(domain) + "</span></div></li>");
             string[] f;
             if (!whois.TryGetValue(Bare(domain), out f))
                 return Document(domain + " whois", "<p class=\"no-record\">" + Enc(domain) + " 暂无注册信息</p>");
+            StringBuilder b = new StringBuilder("<div id=\"sh_info\"><ul><li><div class=\"fl\">域名</div><div class=\"fr\"><span>" + Enc(domain) + "</span></div></li>");
             b.Append("<li><div class=\"fl\">创建时间</div><div class=\"fr\"><span>" + f[2] + "</span></div></li><li><div class=\"fl\">过期时间</div><div class=\"fr\"><span>" + f[3] + "</span></div></li>");
             return Document(domain + " whois", b.Append("</ul></div>").ToString());
         }
