@@ -67,7 +67,7 @@ namespace HtmlService.SearchEngine
 
                 TextReader textReader = new StringReader(content);
 
-                IHtmlDocument doc = HtmlService.SearchEngine.SearchEngine.LoadDocument(textReader);
+                IHtmlDocument doc = LoadDocument(textReader);
                 // Baidu serves a verification form instead of results when it throttles;
                 // FindFirst("form") is assumed to find a form, and a page without one would fail
                 // here.
@@ -95,7 +95,6 @@ namespace HtmlService.SearchEngine
                     {
                         continue;
                     }
-                    IHtmlAttribute linkAtt = linkTop.Attribute("href");
                     IHtmlElement lnks = null;
                     try
                     {
@@ -163,7 +162,6 @@ namespace HtmlService.SearchEngine
 
                 }
                 sResult.KeyWord = keyword;
-                string files = string.Empty;
                 sResult.LinkUrl = shorturl;
                 sResult.Area = "WuXi";
                 // Overwrites the total set at the match so that it is reported even when the
@@ -211,7 +209,7 @@ namespace HtmlService.SearchEngine
 
                 TextReader textReader = new StringReader(content);
 
-                IHtmlDocument doc = HtmlService.SearchEngine.SearchEngine.LoadDocument(textReader);
+                IHtmlDocument doc = LoadDocument(textReader);
                 IHtmlAttribute metaAttrib = doc.FindFirst("form").Attribute("action");
                 if (metaAttrib != null && metaAttrib.AttributeValue.Contains("verify.baidu.com/verify"))
                 {
@@ -252,13 +250,11 @@ namespace HtmlService.SearchEngine
                     if (idpos == null || !int.TryParse(idpos.AttributeValue, out intid))
                         continue;
 
-                    string snapShotTime = string.Empty;
                     IHtmlElement linkTop = ele.FindFirst("h3 > a");//-获取链接头
                     if (linkTop == null)
                     {
                         continue;
                     }
-                    IHtmlAttribute linkAtt = linkTop.Attribute("href");
                     IHtmlElement lnks = null;
                     try
                     {
@@ -363,7 +359,7 @@ namespace HtmlService.SearchEngine
 
                 TextReader textReader = new StringReader(content);
 
-                IHtmlDocument doc = HtmlService.SearchEngine.SearchEngine.LoadDocument(textReader);
+                IHtmlDocument doc = LoadDocument(textReader);
                 IHtmlAttribute metaAttrib = doc.FindFirst("form").Attribute("action");
                 if (metaAttrib != null && metaAttrib.AttributeValue.Contains("verify.baidu.com/verify"))
                 {
@@ -387,13 +383,11 @@ namespace HtmlService.SearchEngine
                     if (idpos == null || !int.TryParse(idpos.AttributeValue, out intid))
                         continue;
 
-                    string snapShotTime = string.Empty;
                     IHtmlElement linkTop = ele.FindFirst("h3 > a");//-获取链接头
                     if (linkTop == null)
                     {
                         continue;
                     }
-                    IHtmlAttribute linkAtt = linkTop.Attribute("href");
                     IHtmlElement lnks = null;
                     try
                     {
@@ -446,11 +440,10 @@ namespace HtmlService.SearchEngine
         {
             if (string.IsNullOrEmpty(linkurl))
                 return false;
-            bool flag = linkurl.Contains("..");
             if (!linkurl.Contains(".."))
             {
                 string[] tempStr = linkurl.Trim().Split(new char[] { '/' });
-                return (linkurl.Trim().Split(new char[] { '/' }).Count() == 2) && String.IsNullOrEmpty(tempStr[1]); ;
+                return tempStr.Length == 2 && String.IsNullOrEmpty(tempStr[1]);
             }
             else
             {
@@ -484,7 +477,7 @@ namespace HtmlService.SearchEngine
 
         private string GetRedirectUrl(string linkurl)
         {
-            string returnResult = string.Empty; ;
+            string returnResult = string.Empty;
             linkurl ="http://"+ linkurl.Replace("//","").Replace("http:","");
             try
             {
@@ -494,7 +487,7 @@ namespace HtmlService.SearchEngine
                 // Redirects are not followed so that the Location header gives the target; a
                 // request without one throws and the input URL is returned instead.
                 htreq.AllowAutoRedirect = false;
-                using (WebResponse wp = (WebResponse)htreq.GetResponse())
+                using (WebResponse wp = htreq.GetResponse())
                 {
                     string url = wp.Headers.GetValues("Location")[0];
                     returnResult = url;
@@ -613,7 +606,7 @@ namespace HtmlService.SearchEngine
 
             TextReader textReader = new StringReader(content);
 
-            IHtmlDocument doc = HtmlService.SearchEngine.SearchEngine.LoadDocument(textReader);
+            IHtmlDocument doc = LoadDocument(textReader);
             IHtmlAttribute metaAttrib = doc.FindFirst("form").Attribute("action");
             if (metaAttrib != null && metaAttrib.AttributeValue.Contains("/verify.baidu.com/verify"))
             {

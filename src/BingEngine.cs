@@ -21,7 +21,7 @@ namespace HtmlService.SearchEngine
         /// </summary>
         public override SearchResult Overshot(string keyword, string shorturl, string urlTemplate = "http://cn.bing.com/search?q={0}&first={1}&FORM=PERE4")
         {
-            SearchResult sResult=sResult =new SearchResult();
+            SearchResult sResult = new SearchResult();
             int rankCount = 0;
             if (base.Overshot(keyword, shorturl, urlTemplate) != null)
                 return null;
@@ -39,7 +39,7 @@ namespace HtmlService.SearchEngine
                     return null;
                 }
                 TextReader textReader = new StringReader(content);
-                IHtmlDocument doc = HtmlService.SearchEngine.SearchEngine.LoadDocument(textReader);
+                IHtmlDocument doc = LoadDocument(textReader);
                 // The total is read from page 1 only; if it stays 0 the later pages try again and
                 // set RecordCount to 0 once more.
                 if (rankCount == 0)
@@ -176,7 +176,7 @@ namespace HtmlService.SearchEngine
 
         private string GetSnapshotTime(string snapShotString)
         {
-            return snapShotString.Trim(); ;
+            return snapShotString.Trim();
         }
 
         /// <summary>
@@ -197,7 +197,7 @@ namespace HtmlService.SearchEngine
                 return null;
             }
             TextReader textReader = new StringReader(content);
-            IHtmlDocument doc = HtmlService.SearchEngine.SearchEngine.LoadDocument(textReader);
+            IHtmlDocument doc = LoadDocument(textReader);
             IHtmlElement ele = doc.FindFirst(".sb_count");
             if (ele != null && !ele.InnerText().Equals(string.Empty))
             {

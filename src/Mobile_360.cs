@@ -77,12 +77,10 @@ namespace HtmlService.SearchEngine
                 top++;
             }
             result.KeyWord = keyword;
-            string snapshotTime = string.Empty;
             result.LinkUrl = shorturl;
             result.Area = "WuXi";
-            // The snapshot time is always empty here, so the same argument is passed for every
-            // result.
-            result.ShotAddress = SearchEngine.GetSnapshotUrl(snapshotTime);
+            // No snapshot is taken here, so an empty address is passed for every result.
+            result.ShotAddress = SearchEngine.GetSnapshotUrl(string.Empty);
 
             return result;
         }

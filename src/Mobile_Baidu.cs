@@ -83,10 +83,9 @@ namespace HtmlService.SearchEngine
                 top++;
             }
             result.KeyWord = keyword;
-            string snapshotTime = string.Empty;
             result.LinkUrl = shorturl;
             result.Area = "WuXi";
-            result.ShotAddress = SearchEngine.GetSnapshotUrl(snapshotTime);
+            result.ShotAddress = SearchEngine.GetSnapshotUrl(string.Empty);
 
             return result;
         }

@@ -68,10 +68,9 @@ namespace HtmlService.SearchEngine
                 kk++;
             }
             result.KeyWord = keyword;
-            string ShotFullName = string.Empty;
             result.LinkUrl = shorturl;
             result.Area = "WuXi";
-            result.ShotAddress = GetSnapshotUrl(ShotFullName);
+            result.ShotAddress = GetSnapshotUrl(string.Empty);
             return result;
         }
     }

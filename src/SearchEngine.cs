@@ -306,8 +306,7 @@ namespace HtmlService.SearchEngine
             if (htmlcontent == string.Empty) return -1;
             try
             {
-                string all_content = htmlcontent;
-                byte[] bytearr = System.Text.Encoding.UTF8.GetBytes(all_content);
+                byte[] bytearr = System.Text.Encoding.UTF8.GetBytes(htmlcontent);
                 string shotFileName = string.Format(@"D:\456\{0}.html", Guid.NewGuid().ToString());
                 System.IO.File.WriteAllBytes(shotFileName, bytearr);
                 System.IO.FileInfo fi = new System.IO.FileInfo(shotFileName);

@@ -152,8 +152,7 @@ namespace HtmlService.SearchEngine
 
                 try
                 {
-                    IndexResult result = (IndexResult)JsonConvert.DeserializeObject(json, typeof(IndexResult));
-                    return result;
+                    return JsonConvert.DeserializeObject<IndexResult>(json);
                 }
                 catch
                 {
@@ -177,7 +176,7 @@ namespace HtmlService.SearchEngine
                 snapShotString = snapShotString.Replace(" - ", "^");
                 snapShotString = snapShotString.Split('^')[1];
             }
-            char splitString = (char)160;
+            char splitString = '\u00A0';
             char splitString2 = ' ';
             string[] result = snapShotString.Split(splitString);
             if (result.Length == 1)

@@ -150,7 +150,7 @@ namespace HtmlService.SearchEngine
         /// </summary>
         private string GetSnapshotTime(string snapShotString)
         {
-            char splitString = (char)160;
+            char splitString = '\u00A0';
             snapShotString = snapShotString.Replace(Convert.ToString(splitString), " ");
             if (snapShotString.Contains(" - "))
             {

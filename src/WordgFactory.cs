@@ -18,9 +18,9 @@ namespace HtmlService.SearchEngine
             var sb = new StringBuilder();
             for (int i = 0; i < strlength; i++)
             {
-                // Each element is the two-byte array built in CreateRegionCode, so this is a cast
-                // and each iteration yields one character.
-                string str = gb.GetString((byte[])Convert.ChangeType(bytes[i], typeof(byte[])));
+                // Each element is the two-byte array built in CreateRegionCode, so each iteration
+                // yields one character.
+                string str = gb.GetString((byte[])bytes[i]);
                 sb.Append(str);
             }
             return sb.ToString();

@@ -88,7 +88,6 @@ namespace HtmlService.SearchEngine
                         shotTime = dt.ToShortDateString();
                         SavawithShotSection(shorturl, keyword, index, responseResult, out shotAddress);
                         if (shotAddress == string.Empty) return null;
-                        FileInfo f = new FileInfo(shotAddress);
                         result = new SearchResult();
                         result.KeyWord = keyword;
                         result.Rank = index;

@@ -12,7 +12,7 @@ namespace HtmlService.SearchEngine
     {
         public YoudaoEngine()
         {
-            this.EngineType = HtmlService.SearchEngine.EngineType.Youdao;
+            EngineType = EngineType.Youdao;
         }
 
         /// <summary>
@@ -199,7 +199,7 @@ namespace HtmlService.SearchEngine
         public override IndexResult GetIndexRate(string keyword, int dayNumber = 30, string area = "%E5%85%A8%E5%9B%BD")
         {
             // The default area is already URL-encoded, and the keyword is encoded here.
-            string apiUrl = string.Format(@"http://index.haosou.com/index.php?a=overviewJson&q={0}&area={1}", Uri.EscapeDataString(keyword), area); ;
+            string apiUrl = string.Format(@"http://index.haosou.com/index.php?a=overviewJson&q={0}&area={1}", Uri.EscapeDataString(keyword), area);
 
             string error = string.Empty;
             string content = SearchEngine.GetResponseContent(apiUrl, out error, true, 0);
@@ -217,8 +217,7 @@ namespace HtmlService.SearchEngine
                 string block = "{"+content.Split('{')[3].Split('}')[0].Replace("\\\"", "\"")+"}";
                 try
                 {
-                    IndexResult result = JsonConvert.DeserializeObject(block, typeof(IndexResult)) as IndexResult;
-                    return result;
+                    return JsonConvert.DeserializeObject<IndexResult>(block);
                 }
                 catch
                 {
