@@ -108,7 +108,7 @@ namespace HtmlService.SearchEngine
                     if (lnks != null)
                     {
                         string snapShotLinkString = lnks.InnerText();
-                        realLink = GetBaiDirectLink(snapShotLinkString);
+                        realLink = GetBaiduDirectLink(snapShotLinkString);
                         snapShotTime = GetSnapshotTime(snapShotLinkString, out _);
                     }
 
@@ -271,7 +271,7 @@ namespace HtmlService.SearchEngine
                     {
 
                         string snapShotLinkString = lnks.InnerText();
-                        realLink = GetBaiDirectLink(snapShotLinkString);
+                        realLink = GetBaiduDirectLink(snapShotLinkString);
                     }
 
                     // A home-page result adds to every bucket its position falls in; for example
@@ -401,7 +401,7 @@ namespace HtmlService.SearchEngine
                     if (lnks != null)
                     {
                         string snapShotLinkString = lnks.InnerText();
-                        realLink = GetBaiDirectLink(snapShotLinkString);
+                        realLink = GetBaiduDirectLink(snapShotLinkString);
                     }
                     if (IsContainDomain(realLink, shorturl))
                     {
@@ -506,20 +506,20 @@ namespace HtmlService.SearchEngine
             char snapShotChar = ' ';
             // Display text separates the URL from the date with a non-breaking space, and a normal
             // space is tried only when there is no such space.
-            string[] chartCollection = snapShotString.Split(new char[] { lineSplitChar });
-            if (chartCollection.Length == 1)
+            string[] parts = snapShotString.Split(new char[] { lineSplitChar });
+            if (parts.Length == 1)
             {
-                chartCollection = snapShotString.Split(new char[] { snapShotChar });
+                parts = snapShotString.Split(new char[] { snapShotChar });
             }
-            if (chartCollection.Length < 2)
+            if (parts.Length < 2)
             {
                 return null;
             }
             else
             {
-                if (chartCollection[0].EndsWith("/"))
-                    reallink = chartCollection[0].Trim(new char[] { '/' });
-                return chartCollection[1];
+                if (parts[0].EndsWith("/"))
+                    reallink = parts[0].Trim(new char[] { '/' });
+                return parts[1];
             }
         }
 
@@ -527,22 +527,22 @@ namespace HtmlService.SearchEngine
         /// Returns the URL part of the display text, or null when there is no separator; callers
         /// pass that null on to the home-page and domain checks.
         /// </summary>
-        private string GetBaiDirectLink(string snapShotString)
+        private string GetBaiduDirectLink(string snapShotString)
         {
             char lineSplitChar = '\u00A0';
             char snapShotChar = ' ';
-            string[] chartCollection = snapShotString.Split(new char[] { lineSplitChar });
-            if (chartCollection.Length == 1)
+            string[] parts = snapShotString.Split(new char[] { lineSplitChar });
+            if (parts.Length == 1)
             {
-                chartCollection = snapShotString.Split(new char[] { snapShotChar });
+                parts = snapShotString.Split(new char[] { snapShotChar });
             }
-            if (chartCollection.Length < 2)
+            if (parts.Length < 2)
             {
                 return null;
             }
             else
             {
-                return chartCollection[0];
+                return parts[0];
             }
         }
 
@@ -551,23 +551,23 @@ namespace HtmlService.SearchEngine
             reallink = "";
             char lineSplitChar = '\u00A0';
             char snapShotChar = ' ';
-            string[] chartCollection = snapShotString.Split(new char[] { lineSplitChar });
-            if (chartCollection.Length == 1)
+            string[] parts = snapShotString.Split(new char[] { lineSplitChar });
+            if (parts.Length == 1)
             {
-                chartCollection = snapShotString.Split(new char[] { snapShotChar });
+                parts = snapShotString.Split(new char[] { snapShotChar });
             }
-            if (chartCollection.Length < 2)
+            if (parts.Length < 2)
             {
                 return null;
             }
             else
             {
                 // Takes the URL only when it has a path and is not cut short with "...".
-                if (chartCollection[0].Contains("/") && !chartCollection[0].Contains("..."))
+                if (parts[0].Contains("/") && !parts[0].Contains("..."))
                 {
-                    reallink = chartCollection[0];
+                    reallink = parts[0];
                 }
-                return chartCollection[1];
+                return parts[1];
             }
         }
 
@@ -712,7 +712,7 @@ namespace HtmlService.SearchEngine
             WebResponse hr = wp.GetResponse();
             Stream s = hr.GetResponseStream();
             StreamReader reader = new StreamReader(s);
-            string respressxt = reader.ReadToEnd();
+            string responseText = reader.ReadToEnd();
             reader.Close();
             return true;
         }

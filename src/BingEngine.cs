@@ -22,7 +22,7 @@ namespace HtmlService.SearchEngine
         public override SearchResult Overshot(string keyword, string shorturl, string urlTemplate = "http://cn.bing.com/search?q={0}&first={1}&FORM=PERE4")
         {
             SearchResult sResult = new SearchResult();
-            int rankCount = 0;
+            int recordCount = 0;
             if (base.Overshot(keyword, shorturl, urlTemplate) != null)
                 return null;
             // Page count is rounded down; for example a maximum of 55 scans 5 pages, or results 1
@@ -42,15 +42,15 @@ namespace HtmlService.SearchEngine
                 IHtmlDocument doc = LoadDocument(textReader);
                 // The total is read from page 1 only; if it stays 0 the later pages try again and
                 // set RecordCount to 0 once more.
-                if (rankCount == 0)
+                if (recordCount == 0)
                 {
                     if (i == 1)
                     {
                         var element = doc.FindSingle(".sb_count");
                         if (element != null)
-                            int.TryParse(element.InnerText().Replace("条结果", "").Replace(",", ""), out rankCount);
+                            int.TryParse(element.InnerText().Replace("条结果", "").Replace(",", ""), out recordCount);
                     }
-                    sResult.RecordCount = rankCount;
+                    sResult.RecordCount = recordCount;
                 }
 
 
@@ -114,7 +114,7 @@ namespace HtmlService.SearchEngine
                         sResult.ShotTime = captureTime;
                         sResult.ShotAddress = captureAddress;
                         sResult.SearchEngine = Enum.GetName(typeof(EngineType), EngineType);
-                        sResult.RecordCount = rankCount;
+                        sResult.RecordCount = recordCount;
                         sResult.LinkUrl = realLink;
                         sResult.RecommendWords = words;
                         sResult.Area="WuXi";
@@ -161,17 +161,17 @@ namespace HtmlService.SearchEngine
         /// <param name="state">状态（用于线程操作）</param>
         public override void GetSite(object state)
         {
-            SiteState as_State = (SiteState)state;
+            SiteState currentState = (SiteState)state;
             try
             {
-                as_State.siteResult = GetSite(as_State.linkdomain);
+                currentState.siteResult = GetSite(currentState.linkdomain);
             }
             catch (Exception)
             {
                 // A lookup that throws leaves the result null, and the event is still set.
             }
             // 通知主线程,我完成了 
-            as_State.manualEvent.Set();
+            currentState.manualEvent.Set();
         }
 
         private string GetSnapshotTime(string snapShotString)
@@ -189,7 +189,7 @@ namespace HtmlService.SearchEngine
             // The domain goes into the query as given, unlike Baidu, where the scheme and slashes
             // are stripped first.
             string url = string.Format("http://cn.bing.com/search?q=site%3A{0}", linkDomain);
-            SiteResult rultItem = null;
+            SiteResult result = null;
             string error = string.Empty;
             string content = GetResponseContent(url, out error, true, 0);
             if (error != string.Empty)
@@ -209,15 +209,15 @@ namespace HtmlService.SearchEngine
                     bool isDomainInFirst = lnkIsrFirst != null && IsEqualDomain(lnkIsrFirst.Attribute("href").AttributeValue, linkDomain);
                     // A result is built only when there is a first organic result, so a domain
                     // with a count but no result shown returns null.
-                    rultItem = new SiteResult();
-                    rultItem.SiteNum = sitenum;
-                    rultItem.Domain = linkDomain;
-                    rultItem.Engine = "bing";
-                    rultItem.IsDomainInFirst = isDomainInFirst;
+                    result = new SiteResult();
+                    result.SiteNum = sitenum;
+                    result.Domain = linkDomain;
+                    result.Engine = "bing";
+                    result.IsDomainInFirst = isDomainInFirst;
                 }
             }
 
-            return rultItem;
+            return result;
         }
     }
 }

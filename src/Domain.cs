@@ -51,19 +51,19 @@ namespace HtmlService.SearchEngine
             IHtmlDocument doc = LoadDocument(txtrd, null);
 
             IHtmlElement expireElement = null;
-            IHtmlElement shElment = doc.FindFirst("#sh_info");
-            if (shElment == null)
+            IHtmlElement shElement = doc.FindFirst("#sh_info");
+            if (shElement == null)
                 return null;
-            var lis = shElment.Find("li");
+            var lis = shElement.Find("li");
             foreach (IHtmlElement li in lis)
             {
-                IHtmlElement divElment = li.FindFirst("div");
-                if (divElment == null)
+                IHtmlElement divElement = li.FindFirst("div");
+                if (divElement == null)
                     continue;
-                string strdetect = divElment.InnerText();
+                string label = divElement.InnerText();
                 // The expiry row is found only by this exact label text; if no row matches,
                 // expireElement stays null and the method returns null.
-                if (strdetect == "过期时间")
+                if (label == "过期时间")
                 {
                     expireElement = li.FindFirst("div > span");
                     break;
@@ -72,24 +72,24 @@ namespace HtmlService.SearchEngine
             if (expireElement != null)
             {
                 string strexpiretime = expireElement.InnerText();
-                Domain doma = new Domain();
-                doma.DomainName = linkdomain;
-                doma.ExpiresTime = strexpiretime;
+                Domain domain = new Domain();
+                domain.DomainName = linkdomain;
+                domain.ExpiresTime = strexpiretime;
                 // DateTime.Parse uses the current culture, and text it cannot read throws out of
                 // this method.
-                DateTime dtexpiretime = DateTime.Parse(doma.ExpiresTime);
+                DateTime dtexpiretime = DateTime.Parse(domain.ExpiresTime);
                 // Subtracting today's midnight and taking Days truncates toward zero. Expiry today
                 // gives "还有0天过期", and yesterday gives "已经过期1天".
-                TimeSpan tispan = (dtexpiretime - DateTime.Now.Date);
-                if (tispan.Days >= 0)
+                TimeSpan timeSpan = (dtexpiretime - DateTime.Now.Date);
+                if (timeSpan.Days >= 0)
                 {
-                    doma.ExpiresPeriod = string.Format("还有{0}天过期", tispan.Days);
+                    domain.ExpiresPeriod = string.Format("还有{0}天过期", timeSpan.Days);
                 }
                else
                 {
-                    doma.ExpiresPeriod = string.Format("已经过期{0}天", -tispan.Days);
+                    domain.ExpiresPeriod = string.Format("已经过期{0}天", -timeSpan.Days);
                 }
-                return doma;
+                return domain;
             }
             return null;
         }

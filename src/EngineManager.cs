@@ -118,35 +118,35 @@ namespace HtmlService.SearchEngine
         public static Dictionary<string, SearchResult> Overshot(string keyword, string linkdomain)
         {
             // Google is left out here but is included in GetSite.
-            List<string> egleggeds = new List<string>();
-            egleggeds.Add("baidu");
-            egleggeds.Add("360");
-            egleggeds.Add("sogou");
-            egleggeds.Add("bing");
+            List<string> engines = new List<string>();
+            engines.Add("baidu");
+            engines.Add("360");
+            engines.Add("sogou");
+            engines.Add("bing");
 
 
             Dictionary<string, SearchResult> searchdict = new Dictionary<string, SearchResult>();
-            ManualResetEvent[] manualevents = new ManualResetEvent[egleggeds.Count];
+            ManualResetEvent[] manualevents = new ManualResetEvent[engines.Count];
             List<OvershotState> states = new List<OvershotState>();
 
-            for (int i = 0; i < egleggeds.Count; i++)
+            for (int i = 0; i < engines.Count; i++)
             {
                 manualevents[i] = new ManualResetEvent(false);
                 states.Add(new OvershotState(keyword, linkdomain, string.Empty, manualevents[i]));
             }
 
-            for (int i = 0; i < egleggeds.Count; i++)
+            for (int i = 0; i < engines.Count; i++)
             {
                 // Each engine runs on the pool, and the state index matches the engine index so
                 // results line up after the wait.
-                ThreadPool.QueueUserWorkItem(new WaitCallback(GetDefaultEngine(egleggeds[i]).Overshot), states[i]);
+                ThreadPool.QueueUserWorkItem(new WaitCallback(GetDefaultEngine(engines[i]).Overshot), states[i]);
             }
             // Each event is waited on in turn; the engines set it even when their lookup throws.
             foreach (ManualResetEvent manualevent in manualevents) using (manualevent) manualevent.WaitOne();
-            for (int i = 0; i < egleggeds.Count; i++)
+            for (int i = 0; i < engines.Count; i++)
             {
                 // Entries can be null when an engine failed or found no match.
-                searchdict.Add(egleggeds[i], states[i].searchResult);
+                searchdict.Add(engines[i], states[i].searchResult);
             }
             return searchdict;
         }
@@ -157,9 +157,9 @@ namespace HtmlService.SearchEngine
         /// <param name="state"></param>
         public static void MultiOvershot(object state)
         {
-            MultiThreadOvershotState state1 = (MultiThreadOvershotState)state;
-            state1.SearchResultList = EngineManager.Overshot(state1.keyword, state1.domain);
-            state1.manualEvent.Set();
+            MultiThreadOvershotState currentState = (MultiThreadOvershotState)state;
+            currentState.SearchResultList = EngineManager.Overshot(currentState.keyword, currentState.domain);
+            currentState.manualEvent.Set();
         }
 
         /// <summary>
@@ -193,31 +193,31 @@ namespace HtmlService.SearchEngine
 
         public static Dictionary<string, SiteResult> GetSite(string linkdomain)
         {
-            List<string> egleggeds = new List<string>();
-            egleggeds.Add("baidu");
-            egleggeds.Add("google");
-            egleggeds.Add("360");
-            egleggeds.Add("sogou");
-            egleggeds.Add("bing");
+            List<string> engines = new List<string>();
+            engines.Add("baidu");
+            engines.Add("google");
+            engines.Add("360");
+            engines.Add("sogou");
+            engines.Add("bing");
 
             Dictionary<string, SiteResult> sitedict = new Dictionary<string, SiteResult>();
-            ManualResetEvent[] manualevents = new ManualResetEvent[egleggeds.Count];
+            ManualResetEvent[] manualevents = new ManualResetEvent[engines.Count];
             List<SiteState> states = new List<SiteState>();
 
-            for (int i = 0; i < egleggeds.Count; i++)
+            for (int i = 0; i < engines.Count; i++)
             {
                 manualevents[i] = new ManualResetEvent(false);
                 states.Add(new SiteState(linkdomain, manualevents[i]));
             }
 
-            for (int i = 0; i < egleggeds.Count; i++)
+            for (int i = 0; i < engines.Count; i++)
             {
-                ThreadPool.QueueUserWorkItem(new WaitCallback(GetDefaultEngine(egleggeds[i]).GetSite), states[i]);
+                ThreadPool.QueueUserWorkItem(new WaitCallback(GetDefaultEngine(engines[i]).GetSite), states[i]);
             }
             foreach (ManualResetEvent manualevent in manualevents) using (manualevent) manualevent.WaitOne();
-            for (int i = 0; i < egleggeds.Count; i++)
+            for (int i = 0; i < engines.Count; i++)
             {
-                sitedict.Add(egleggeds[i], states[i].siteResult);
+                sitedict.Add(engines[i], states[i].siteResult);
             }
             return sitedict;
         }

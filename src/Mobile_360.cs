@@ -55,8 +55,8 @@ namespace HtmlService.SearchEngine
             {
                 return null;
             }
-            TextReader reader1 = new StringReader(content);
-            IHtmlDocument document = LoadDocument(reader1, null);
+            TextReader reader = new StringReader(content);
+            IHtmlDocument document = LoadDocument(reader, null);
             IEnumerable<IHtmlElement> nodelist = document.Find(".r-results > .g-card");
             // Top is the 1-based card position on this page only; SearchWord adds the page offset.
             int top = 1;

@@ -61,8 +61,8 @@ namespace HtmlService.SearchEngine
                 return result;
             }
 
-            TextReader reader1 = new StringReader(content);
-            IHtmlDocument document = LoadDocument(reader1, null);
+            TextReader reader = new StringReader(content);
+            IHtmlDocument document = LoadDocument(reader, null);
             IEnumerable<IHtmlElement> nodelist = document.Find(".result.c-result");
             int top = 1;
             foreach (IHtmlElement node in nodelist)

@@ -54,8 +54,8 @@ namespace HtmlService.SearchEngine
             {
                 return null;
             }
-            TextReader reader1 = new StringReader(content);
-            IHtmlDocument document = LoadDocument(reader1, null);
+            TextReader reader = new StringReader(content);
+            IHtmlDocument document = LoadDocument(reader, null);
             // Hidden results, those whose style contains display:none, are excluded so they don't
             // shift positions.
             IEnumerable<IHtmlElement> nodelist = document.Find(".vrResult:not([style*=display:none]),.result:not([style*=display:none])");

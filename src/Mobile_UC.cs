@@ -49,23 +49,23 @@ namespace HtmlService.SearchEngine
                 return null;
 
             System.IO.TextReader reader = new System.IO.StringReader(content);
-            IHtmlDocument docnext = LoadDocument(reader, null);
-            var items = docnext.Find(".article.ali_row");
+            IHtmlDocument document = LoadDocument(reader, null);
+            var items = document.Find(".article.ali_row");
             // 1-based position on this page; Rank stays 0 when nothing matches.
-            int kk = 1;
+            int top = 1;
             foreach (var item in items)
             {
                 string origin = "";
                 // SingleOrDefault throws if an item holds more than one ".other" element.
-                var or = item.Find(".other").SingleOrDefault();
-                if (or != null)
-                    origin = or.InnerText();
+                var originElement = item.Find(".other").SingleOrDefault();
+                if (originElement != null)
+                    origin = originElement.InnerText();
                 if (IsContainDomain1(origin, shorturl))
                 {
-                    result.Rank = kk;
+                    result.Rank = top;
                     break;
                 }
-                kk++;
+                top++;
             }
             result.KeyWord = keyword;
             result.LinkUrl = shorturl;

@@ -62,7 +62,7 @@ namespace HtmlService.SearchEngine
         /// <returns></returns>
         public static string GetResponseContent(string linkurl, out string error, bool allowAutoRedirect = true, int ProxyType = 0)
         {
-            string strceshi = string.Empty;
+            string content = string.Empty;
             error = "";
             try
             {
@@ -77,10 +77,10 @@ namespace HtmlService.SearchEngine
                     Stream respStream;
                     respStream = httpResp.GetResponseStream();
                     StreamReader streamRd = new System.IO.StreamReader(respStream);
-                    strceshi = streamRd.ReadToEnd();
+                    content = streamRd.ReadToEnd();
                     // Every successfully read body is also handed to the raw snapshot dump. Its -1
                     // result is ignored, so a failed dump never affects the returned content.
-                    SavawithShotSection(linkurl, strceshi);
+                    SavawithShotSection(linkurl, content);
                     streamRd.Close();
                 }
             }
@@ -91,7 +91,7 @@ namespace HtmlService.SearchEngine
                 error = ex.Message;
                 return string.Empty;
             }
-            return strceshi;
+            return content;
         }
 
         /// <summary>
@@ -218,13 +218,13 @@ namespace HtmlService.SearchEngine
                 }
                 // The short date is culture-dependent, and "/" is replaced because it cannot
                 // appear in a folder name.
-                string skeyword = string.Format("{2}\\{0}\\{1}", DateTime.Today.ToShortDateString().Replace("/", "-"), dirSeries, dir);
-                if (!System.IO.Directory.Exists(skeyword))
-                    System.IO.Directory.CreateDirectory(skeyword);
+                string shotFolder = string.Format("{2}\\{0}\\{1}", DateTime.Today.ToShortDateString().Replace("/", "-"), dirSeries, dir);
+                if (!System.IO.Directory.Exists(shotFolder))
+                    System.IO.Directory.CreateDirectory(shotFolder);
                 shotFileName = string.Format(@"{4}\{0}\{1}\{2}-{3}.html", DateTime.Today.ToShortDateString().Replace("/", "-"), dirSeries, domainName.Replace("http://", "").Replace("/", "").Replace("www.", ""), keyword, dir);
                 // The keyword becomes part of the file name. If it contains separators or "..",
                 // the file resolves outside the date/engine folder and the save is refused.
-                if (!IsFileInFolder(skeyword, shotFileName))
+                if (!IsFileInFolder(shotFolder, shotFileName))
                 {
                     shotFileName = string.Empty;
                     return -1;
@@ -256,23 +256,23 @@ namespace HtmlService.SearchEngine
                 string appendShotDetail = headElement.InnerHtml() + string.Format("<script type=\"application/javascript\">window.onload = function(){{$(\"#{0}\").css({{'border':'2px solid red','color':'blue'}});}}</script>" + "</head> ", portIndex);
                 headElement.InnerHtml(appendShotDetail);
 
-                string appendCSS = @"<div id=""bd_snap_head"">         <div class=""clear""></div>        </div>        <div class=""bd_snap_info"" style=""color: #666;line-height:25px;	font-size:18px;	text-indent:10pt;	padding:10px 0px 10px 0px;""><span style=""color:#666;font-weight:400;	padding-left:20px;"">您查询的关键词：<i style=""font-style:normal;font-weight:bold;"">{0}</i></span><span  style=""color:#666;font-weight:400;	padding-left:20px;"">&nbsp;域名：<i   style=""font-style:normal;font-weight:bold;"">{1}</i></span><span>&nbsp;排名：<i  style=""font-style:normal;font-weight:bold;"">{3}</i></span><span  style=""color:#666;font-weight:400;	padding-left:20px;"">&nbsp;查询时间：<i  style=""font-style:normal;font-weight:bold;"">{2}</i></span></div>";
-                string epic = string.Format(appendCSS, keyword, domainName, DateTime.Now.ToString(), portIndex);
+                string appendBanner = @"<div id=""bd_snap_head"">         <div class=""clear""></div>        </div>        <div class=""bd_snap_info"" style=""color: #666;line-height:25px;	font-size:18px;	text-indent:10pt;	padding:10px 0px 10px 0px;""><span style=""color:#666;font-weight:400;	padding-left:20px;"">您查询的关键词：<i style=""font-style:normal;font-weight:bold;"">{0}</i></span><span  style=""color:#666;font-weight:400;	padding-left:20px;"">&nbsp;域名：<i   style=""font-style:normal;font-weight:bold;"">{1}</i></span><span>&nbsp;排名：<i  style=""font-style:normal;font-weight:bold;"">{3}</i></span><span  style=""color:#666;font-weight:400;	padding-left:20px;"">&nbsp;查询时间：<i  style=""font-style:normal;font-weight:bold;"">{2}</i></span></div>";
+                string banner = string.Format(appendBanner, keyword, domainName, DateTime.Now.ToString(), portIndex);
                 // The banner becomes the first child of div#wrapper. Pages without that element
                 // end in the catch and return -1.
                 IHtmlElement div = document.FindFirst("div#wrapper").AddElement(0, "div");
                 div.AddAttribute("id", "bd_snap");
                 div.AddAttribute("style", "border-bottom:1px solid #d9d9d9;");
-                div.InnerHtml(epic);
+                div.InnerHtml(banner);
                 string dirSeries = System.Enum.GetName(typeof(EngineType), EngineType);
                 string dir = System.Environment.CurrentDirectory + "\\snapshot";
                 if (System.Configuration.ConfigurationSettings.AppSettings["Snapshot"] != null)
                 {
                     dir = System.Configuration.ConfigurationSettings.AppSettings["Snapshot"].ToString();
                 }
-                string skeyword = string.Format("{2}\\{0}\\{1}", DateTime.Today.ToShortDateString().Replace("/", "-"), dirSeries, dir);
-                if (!System.IO.Directory.Exists(skeyword))
-                    System.IO.Directory.CreateDirectory(skeyword);
+                string shotFolder = string.Format("{2}\\{0}\\{1}", DateTime.Today.ToShortDateString().Replace("/", "-"), dirSeries, dir);
+                if (!System.IO.Directory.Exists(shotFolder))
+                    System.IO.Directory.CreateDirectory(shotFolder);
                 // Hours from 12 on count as "pm", so 12:30 is "pm" and 11:59 "am". Each half-day
                 // keeps one file per domain and keyword, and a later save overwrites it.
                 shotFileName = string.Format(@"{4}\{0}\{1}\{5}-{2}-{3}.html",
@@ -281,7 +281,7 @@ namespace HtmlService.SearchEngine
                     keyword, 
                     dir,
                     DateTime.Now.Hour >= 12 ? "pm" : "am");
-                if (!IsFileInFolder(skeyword, shotFileName))
+                if (!IsFileInFolder(shotFolder, shotFileName))
                 {
                     shotFileName = string.Empty;
                     return -1;

@@ -46,8 +46,8 @@ namespace HtmlService.SearchEngine
                         // already been read.
                         return null;
                     }
-                    TextReader reader1 = new StringReader(content);
-                    IHtmlDocument document = LoadDocument(reader1, null);
+                    TextReader reader = new StringReader(content);
+                    IHtmlDocument document = LoadDocument(reader, null);
                     // The approximate total count is read from the first page only and is then
                     // reused for a match found on any later page.
                     if (mPageNo == 1)
@@ -151,24 +151,24 @@ namespace HtmlService.SearchEngine
         /// </summary>
         public override void Overshot(object state)
         {
-            OvershotState state1 = (OvershotState)state;
+            OvershotState currentState = (OvershotState)state;
             try
             {
                 // An empty template falls back to the default search URL used by the other overload.
-                if (state1.urlTemplate == string.Empty)
+                if (currentState.urlTemplate == string.Empty)
                 {
-                    state1.searchResult = this.Overshot(state1.keyword, state1.linkdomain, @"http://www.youdao.com/search?q={0}&start={1}");
+                    currentState.searchResult = this.Overshot(currentState.keyword, currentState.linkdomain, @"http://www.youdao.com/search?q={0}&start={1}");
                 }
                 else
                 {
-                    state1.searchResult = this.Overshot(state1.keyword, state1.linkdomain, state1.urlTemplate);
+                    currentState.searchResult = this.Overshot(currentState.keyword, currentState.linkdomain, currentState.urlTemplate);
                 }
             }
             catch (Exception)
             {
                 // A lookup that throws leaves the result null, and the event is still set.
             }
-            state1.manualEvent.Set();
+            currentState.manualEvent.Set();
         }
 
         /// <summary>
@@ -177,16 +177,16 @@ namespace HtmlService.SearchEngine
         /// </summary>
         public override void GetSite(object state)
         {
-            SiteState state1 = (SiteState)state;
+            SiteState currentState = (SiteState)state;
             try
             {
-                state1.siteResult = this.GetSite(state1.linkdomain);
+                currentState.siteResult = this.GetSite(currentState.linkdomain);
             }
             catch (Exception)
             {
                 // A lookup that throws leaves the result null, and the event is still set.
             }
-            state1.manualEvent.Set();
+            currentState.manualEvent.Set();
         }
 
         /// <summary>
@@ -272,8 +272,8 @@ namespace HtmlService.SearchEngine
             {
                 return null;
             }
-            TextReader reader1 = new StringReader(content);
-            IHtmlDocument document = LoadDocument(reader1, null);
+            TextReader reader = new StringReader(content);
+            IHtmlDocument document = LoadDocument(reader, null);
             IHtmlElement contentnumElement = document.FindFirst(".ws-total");
             if (contentnumElement != null && contentnumElement.InnerText() != string.Empty)
             {
