@@ -100,7 +100,7 @@ namespace HtmlService.SearchEngine
                     {
                         lnks = ele.FindSingle(".f13 > .c-showurl");
                     }
-                    catch (Exception ex)
+                    catch (Exception)
                     {
                         continue;
                     }
@@ -262,7 +262,7 @@ namespace HtmlService.SearchEngine
                         // skipped, but it still used up a rank number.
                         lnks = ele.FindSingle(".f13 > .c-showurl");
                     }
-                    catch (Exception ex)
+                    catch (Exception)
                     {
                         continue;
                     }
@@ -393,7 +393,7 @@ namespace HtmlService.SearchEngine
                     {
                         lnks = ele.FindSingle(".f13 > .c-showurl");
                     }
-                    catch (Exception ex)
+                    catch (Exception)
                     {
                         continue;
                     }

@@ -15,15 +15,15 @@ namespace HtmlService.SearchEngine
         private int _week_index;
         private int _month_index;
 
+        /// <summary>
+        /// The ratios stay strings because the JSON sends them with a percent sign, such as
+        /// "-18.41%".
+        /// </summary>
         public string week_year_ratio { get { return _week_year_ratio; } set { _week_year_ratio = value; } }
         public string month_year_ratio { get { return _month_year_ratio; } set { _month_year_ratio = value; } }
         public string week_chain_ratio { get { return _week_chain_ratio; } set { _week_chain_ratio = value; } }
         public string month_chain_ratio { get { return _month_chain_ratio; } set { _month_chain_ratio = value; } }
 
-        /// <summary>
-        /// The ratios stay strings because the JSON sends them with a percent sign, such as
-        /// "-18.41%".
-        /// </summary>
         public int week_index { get { return _week_index; } set { _week_index = value; } }
         public int month_index { get { return _month_index; } set { _month_index = value; } }
     }

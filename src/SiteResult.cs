@@ -8,10 +8,10 @@ namespace HtmlService.SearchEngine
         ///百度收录360收录
         /// </summary>
         public string SiteNum { get; set; }
+        public bool IsDomainInFirst { get; set; }
         /// <summary>
         /// SiteNum and SiteTime are strings; parse them before comparing as numbers or times.
         /// </summary>
-        public bool IsDomainInFirst { get; set; }
         public string SiteTime { get; set; }
     }
 }
